@@ -23,31 +23,9 @@ namespace DemoUI
 		{
 		}
 
-		public static DiskSafeInterface g_apiCaller;
-		public static Config g_config;
-		public static MessageCenter g_message;
-		public static LicenseProcess g_license;
-		public static ClientConfigRegistryOps g_clientReg;
-        public static FormMaind g_uiInstance;
-        public static WellCome g_welcome;
-        
-        /// summary
-        /// A class to store the callback handler for each form's callback. As static, all forms
-        /// can access the callback.
-        /// /summary
-        public static InnerCallback callback = new InnerCallback();
+		public static DsApiCaller g_apiCaller;
+		public static LoadingConfig g_config;
         public static string g_tmpLog = "";
         public static string g_uiversion = "";
-
-        //
-        // All the Full Version related object
-        //
-        public static MyProfile g_MyProfile;
-        public static Portals g_Portals;
-        public static ReplicaServers g_ReplicaServers;
-        public static ReplicationWizard g_ReplicateWizard;
-        public static ReplicationGroupManagement g_ReplicationGroupManagement;
-        public static ReplicaRestore g_ReplicaRestore;
-        public static MirrorSchedule g_MirrorSchedule;
 	}
 }

@@ -614,7 +614,7 @@ namespace DemoUI
 				string strCurrentPath = Application.StartupPath;
 				strCurrentPath = Path.Combine(strCurrentPath, strHelpFile);
 
-				DsApiWrapper.HtmlHelpW((long)System.IntPtr.Zero,strCurrentPath,(uint)0,(uint)0);			
+				DsApiWrapper.HtmlHelpW(System.IntPtr.Zero,strCurrentPath,(uint)0,System.IntPtr.Zero);			
 			}
 			catch (Exception ex)
 			{

@@ -6,7 +6,6 @@ using System.Security.Principal;
 using System.Threading;
 using DemoUI.DsApiStructure;
 
-using IMA_ELS;
 using GalveBex;
 
 namespace DemoUI

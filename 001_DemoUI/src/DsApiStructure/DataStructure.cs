@@ -230,6 +230,375 @@ namespace DemoUI.DsApiStructure
 
         public int initialMicroSync;
     }
+    public struct DS_SVRPROP
+    {
+        [MarshalAs(UnmanagedType.LPTStr)]
+        public string serverName;
+    }
+
+    /// <summary>
+    /// When a policy takes its backups. dayOfWeek is -1 for every day, otherwise 0 (Sunday) to 6;
+    /// startTime is the local time of day in seconds; periodDays is 1 (daily), 7 (weekly), or
+    /// 0x7fffffff when there is no schedule.
+    /// </summary>
+    public struct DS_SCHEDULE
+    {
+        public DS_ENUM_SCHEDULETYPE scheduleType;
+
+        public int dayOfWeek;
+
+        public int startTime;
+
+        public int periodDays;
+    }
+
+    public struct DS_MIRRORCONFIG
+    {
+        public DSKEY_DISK diskKey;
+
+        public DSKEY_DISK mirrorKey;
+
+        public DS_ENUM_MIRRORMODE mirrorMode;
+
+        public DS_SCHEDULE schedule;
+
+        public int initSyncTime;  //time_t the policy was enabled
+    }
+
+    public struct DS_MIRCONFIGLIST
+    {
+        public int nCount;
+
+        public IntPtr list;   //pointer to an array of DS_MIRRORCONFIG
+    }
+
+    public struct DS_ROLLBACKPROGRESS
+    {
+        public DS_ENUM_ROLLBACKPROGRESS state;
+
+        public int iReturn;
+
+        public UInt32 totalDone;
+
+        public UInt32 dirtyData;
+    }
+
+    // Same layout as DS_ROLLBACKPROGRESS: restore progress is read through either member.
+    public struct DS_RESTOREPROGRESS
+    {
+        public DS_ENUM_RESTOREPROGRESS state;
+
+        public int iReturn;
+
+        public UInt32 totalDone;
+
+        public UInt32 dirtyData;
+    }
+
+    public struct DS_SNAPSHOTPROGRESS
+    {
+        public DS_ENUM_TAKESNAPSHOT state;
+
+        public int iReturn;
+
+        public UInt32 totalDone;
+
+        public UInt32 dirtyData;
+    }
+
+    [StructLayout(LayoutKind.Explicit)]
+    public struct DS_UNION_PROGRESS
+    {
+        [FieldOffset(0)]
+        public DS_RESTOREPROGRESS restoreProgress;
+
+        [FieldOffset(0)]
+        public DS_ROLLBACKPROGRESS rollbackProgress;
+
+        [FieldOffset(0)]
+        public DS_SNAPSHOTPROGRESS snapshotProgress;
+    }
+
+    public struct DS_MIRRORSTAT
+    {
+        public DS_ENUM_MIRRORSTATE state;
+
+        public DS_ENUM_MIRRORERR err;
+
+        public UInt32 totalDone;
+
+        public UInt32 dirtyData;
+
+        public int lastSync;           //time_t of the last finished backup
+
+        public int lastScheduledSync;  //time_t of the last scheduled backup
+
+        public DS_CURPROGRESS curProgress;
+    }
+
+    public struct DS_SNAPSHOT
+    {
+        public DSKEY_SNAPSHOT snapshotKey;
+
+        public IntPtr timeview;  //non-zero while the snapshot is mounted as a view
+    }
+
+    public struct DS_SNAPSHOTLIST
+    {
+        public int nCount;
+
+        public IntPtr list;   //pointer to an array of DS_SNAPSHOT
+    }
+
+    public struct DS_SNAPSHOTSPARAM
+    {
+        public DS_ENUM_SNAPSHOTSFILER filter;
+
+        public DSKEY_DISK diskKey;
+    }
+
+    public struct DS_MOUNTPARAM
+    {
+        public DSKEY_SNAPSHOT snapshotKey;
+    }
+
+    public struct DS_RESTORECHECKPARAM
+    {
+        public DSKEY_DISK diskKey;
+    }
+
+    public struct DS_TAKESNAPSHOTPARAM
+    {
+        public DSKEY_DISK diskKey;
+    }
+
+    public struct DS_RESTOREPARAM
+    {
+        public DSKEY_DISK primaryKey;
+
+        public int restoreToOriginal;  //1: to the original disk, 0: to targetKey
+
+        public DSKEY_DISK targetKey;
+    }
+
+    public struct DS_XRAY_PARAM
+    {
+        [MarshalAs(UnmanagedType.LPTStr)]
+        public string fileName;
+    }
+
+    // Filled by the service; the strings are freed by dsFreeSystemInfo.
+    public struct DS_SYSTEMINFO
+    {
+        public IntPtr systemDiskId;
+
+        public int systemPartition;
+
+        public IntPtr installDiskId;
+
+        public int installPartition;
+    }
+
+    public class SafeSystemInfo
+    {
+        public string systemDiskId;
+
+        public int systemPartition;
+
+        public string installDiskId;
+
+        public int installPartition;
+    }
+
+    public struct GENERAL_INSTANCE_SECTION
+    {
+        public int processId;
+    }
+
+    public struct DS_EVENTSPARAM
+    {
+        public DS_ENUM_EVENTSFILTER filter;
+
+        public DS_ENUM_EVENTTYPE eventType;
+    }
+
+    public struct DS_EVENT
+    {
+        public DS_ENUM_EVENTTYPE eventType;
+
+        public DS_ENUM_EVENTCATEGORY category;
+
+        public DS_ENUM_EVENTOWNER owner;
+
+        public int eventTime;  //time_t
+
+        public IntPtr description;  //null-terminated string
+    }
+
+    public struct DS_EVENTLIST
+    {
+        public int nCount;
+
+        public IntPtr list;   //pointer to an array of DS_EVENT
+    }
+
+    public struct MAC_ADDRESS
+    {
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
+        public byte[] mac;
+    }
+
+    public struct NIC_INFO
+    {
+        public MAC_ADDRESS address;
+
+        [MarshalAs(UnmanagedType.LPTStr)]
+        public string description;
+    }
+
+    public struct NIC_LIST
+    {
+        public int count;
+
+        public IntPtr nics;   //pointer to an array of NIC_INFO
+    }
+
+    public struct REMOTEBOOT_PROPERTIES
+    {
+        public MAC_ADDRESS address;
+
+        public UInt32 bootVid;
+
+        public int bootType;
+
+        public int osType;
+
+        public int timestamp;
+
+        public int useStaticIP;
+
+        [MarshalAs(UnmanagedType.LPTStr)]
+        public string ipAddress;
+    }
+
+    public class DisablePxePro
+    {
+        public DSKEY_DISK remoteBootDiskey;
+    }
+
+    public struct ISServerInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string name;      //the address the client uses
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string trueName;  //the server's host name
+    }
+
+    public struct TServerListRegistry
+    {
+        public int count;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16 * 128)]
+        public byte[] serverEntries;  //up to 16 ISServerInfo records
+    }
+
+    public struct TiSCSIExtendedSetting
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string rPortalAddress;
+
+        public int rPortalPort;
+    }
+
+    public struct TLicenseEx_IsLicenseRes
+    {
+        public UInt32 result;
+
+        public int daysLeft;
+    }
+
+    public struct TLicenseEx_ProductKeycode
+    {
+        public int count;
+
+        public IntPtr keycodes;  //pointer to an array of UTF-16 string pointers
+    }
+
+    public struct TAuthInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string userName;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string password;
+    }
+
+    public struct TDiskAllocArgs
+    {
+        public Int64 sizeMB;
+    }
+
+    public struct TDiskAllocRes
+    {
+        public UInt32 vid;
+    }
+
+    public struct TDiscoveryServerInfo
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+        public string hostName;
+    }
+
+    public struct SYSTEMTIME
+    {
+        public ushort wYear;
+        public ushort wMonth;
+        public ushort wDayOfWeek;
+        public ushort wDay;
+        public ushort wHour;
+        public ushort wMinute;
+        public ushort wSecond;
+        public ushort wMilliseconds;
+    }
+
+    public struct TM
+    {
+        public int tm_sec;
+        public int tm_min;
+        public int tm_hour;
+        public int tm_mday;
+        public int tm_mon;
+        public int tm_year;
+        public int tm_wday;
+        public int tm_yday;
+        public int tm_isdst;
+    }
+
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct TokPriv1Luid
+    {
+        public int Count;
+        public long Luid;
+        public int Attr;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct OSVERSIONINFOEX
+    {
+        public int dwOSVersionInfoSize;
+        public int dwMajorVersion;
+        public int dwMinorVersion;
+        public int dwBuildNumber;
+        public int dwPlatformId;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
+        public string szCSDVersion;
+        public short wServicePackMajor;
+        public short wServicePackMinor;
+        public short wSuiteMask;
+        public byte wProductType;
+        public byte wReserved;
+    }
 #endregion //structures
 
 #region enumeration
@@ -331,7 +700,8 @@ namespace DemoUI.DsApiStructure
         DS_MSTATE_ROLLBACKING = 11,
         DS_MSTATE_SNAPSHOTING = 12,
         DS_MSTATE_GROUPEMPTY = 13,
-        DS_MSTATE_OWNEDBYPARTNER = 14
+        DS_MSTATE_OWNEDBYPARTNER = 14,
+        DS_MSTATE_IDLE = 15
     }
 
     public enum DS_ENUM_POSTRESTOREACTION
@@ -394,6 +764,36 @@ namespace DemoUI.DsApiStructure
         DS_SFILTER_GROUP = 2,
         DS_SFILTER_DSNAPSHOTKEY = 3,
         DS_SFILTER_GSNAPSHOTKEY = 4
+    }
+    public enum DS_ENUM_TAKESNAPSHOT
+    {
+        DS_SNAPSHOT_NONE = 0,
+        DS_SNAPSHOT_SYNCDATA = 1,
+        DS_SNAPSHOT_TAKESNAPSHOT = 2
+    }
+
+    public enum DS_ENUM_VOLUMETYPE
+    {
+        DS_VOLTYPE_DISK = 1,
+        DS_VOLTYPE_PARTITION = 2
+    }
+
+    public enum tagDs_Error
+    {
+        DSERR_SUCCESS = 0
+    }
+
+    public enum TLicenseEx_Qualifier
+    {
+        License_Unsupported = 0,
+        License_Desktop = 1,
+        License_Server = 2
+    }
+
+    public enum myEnumProtect
+    {
+        PAGE_READONLY = 0x02,
+        PAGE_READWRITE = 0x04
     }
 #endregion //enumeration
 }

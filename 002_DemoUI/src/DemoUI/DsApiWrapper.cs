@@ -314,7 +314,7 @@ namespace DemoUI
         public static extern int GetLocalTime(ref DsApiStructure.SYSTEMTIME localTime);
 
         [DllImport("Kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        public static extern IntPtr CreateFileMapping(int hFile, IntPtr secAttributes, DsApiStructure.myEnumProtect dwProtect, int dwMaximumSizeHigh, int dwMaximumSizeLow, string lpName);
+        public static extern IntPtr CreateFileMapping(IntPtr hFile, IntPtr secAttributes, DsApiStructure.myEnumProtect dwProtect, int dwMaximumSizeHigh, int dwMaximumSizeLow, string lpName);
 
         [DllImport("Kernel32.dll", SetLastError = true)]
         public static extern bool CloseHandle(IntPtr handle);
@@ -348,7 +348,7 @@ namespace DemoUI
 
         #region Help.DLL
         [DllImport("hhctrl.ocx")]
-        public static extern int HtmlHelpW(int caller, [MarshalAs(UnmanagedType.LPWStr)]string file, uint command, uint date);
+        public static extern int HtmlHelpW(IntPtr caller, [MarshalAs(UnmanagedType.LPWStr)]string file, uint command, IntPtr date);
         #endregion
 
         #region MSVCRT.DLL

@@ -39,7 +39,7 @@ namespace ExpressNotify
         {
             // find local time according to time in seconds
             IntPtr timeResult = DsApiWrapper.localtime(ref timeInSeconds);
-            DsApiStructure.TM timeStructure = (DsApiStructure.TM)Marshal.PtrToStructure(timeResult, typeof(DsApiStructure.TM));
+            DemoUI.DsApiStructure.TM timeStructure = (DemoUI.DsApiStructure.TM)Marshal.PtrToStructure(timeResult, typeof(DemoUI.DsApiStructure.TM));
 
             // Change time format to local one
             int nYear = timeStructure.tm_year + 1900;
