@@ -219,8 +219,8 @@ namespace DemoUI
             // license.keycodes points to an array of pointers. Dereferencing it once gives the
             // first entry, which is read as a null-terminated UTF-16 string.
             void** lp = (void**)(void*)license.keycodes;
-            int lpKeycodes = (int)(*lp);
-            IntPtr ptrKeycodes = new IntPtr(lpKeycodes);
+            IntPtr lpKeycodes = (IntPtr)(*lp);
+            IntPtr ptrKeycodes = lpKeycodes;
             keycode = Marshal.PtrToStringUni(ptrKeycodes);
             // Proposes License.dat and filters to .dat files, while still allowing any extension.
             saveFileDialog.FileName = "License.dat";
@@ -291,25 +291,25 @@ namespace DemoUI
             void** lp = (void**)(void*)license.keycodes;
             // lpKeycode holds the address of the current slot in the pointer array, and lpKeycodes
             // holds the string pointer stored in that slot.
-            int lpKeycode = (int)lp;
-            int lpKeycodes = (int)(*lp);
+            IntPtr lpKeycode = (IntPtr)lp;
+            IntPtr lpKeycodes = (IntPtr)(*lp);
 
             for (int i = 0; i < license.count; i++)
             {
-                IntPtr ptrKeycodes = new IntPtr(lpKeycodes);
+                IntPtr ptrKeycodes = lpKeycodes;
                 product[i] = Marshal.PtrToStringUni(ptrKeycodes);
                 // The comparison is an ordinal, case-sensitive string equality.
                 if (activeKeycode != product[i])
                 {
                     GlobalCaller.g_apiCaller.removeLicense(product[i]);
                 }
-                lpKeycodes += sizeof(Int32);
-                // Slots are 4 bytes apart, so each entry is a 32-bit pointer. For example, with
-                // the array at 0x1000, entries are read from 0x1000, 0x1004 and 0x1008.
-                lpKeycode += sizeof(Int32);
+                lpKeycodes += IntPtr.Size;
+                // Slots are IntPtr.Size bytes apart, one pointer each: 8 bytes in a 64-bit process, so
+                // with the array at 0x1000, entries are read from 0x1000, 0x1008 and 0x1010.
+                lpKeycode += IntPtr.Size;
                 // Loads the string pointer for the next iteration from the slot that was just
                 // advanced to.
-                lpKeycodes = Marshal.ReadInt32(new IntPtr(lpKeycode));
+                lpKeycodes = Marshal.ReadIntPtr(lpKeycode);
             }
 
             GlobalCaller.g_apiCaller.freeLicenseStructure(license);

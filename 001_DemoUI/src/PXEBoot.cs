@@ -104,7 +104,7 @@ namespace DemoUI
             {
                 vnic = (NIC_INFO)Marshal.PtrToStructure(vPtr, typeof(NIC_INFO));
                 NICInfo.Add(vnic);
-                vPtr = new IntPtr(vPtr.ToInt32() + Marshal.SizeOf(vnic));
+                vPtr = new IntPtr(vPtr.ToInt64() + Marshal.SizeOf(vnic));
             }
         }
         public void setSelectedNIC(string MACAddress)

@@ -366,7 +366,7 @@ namespace DemoUI
             for (int i = 0; i < count; ++i)
             {
                 retval[i] = (ISServerInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ISServerInfo));
-                ptr = new IntPtr(ptr.ToInt32() + System.Runtime.InteropServices.Marshal.SizeOf(retval[i]));
+                ptr = new IntPtr(ptr.ToInt64() + System.Runtime.InteropServices.Marshal.SizeOf(retval[i]));
             }
             return retval;
         }

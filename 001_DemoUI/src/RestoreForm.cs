@@ -301,7 +301,7 @@ namespace DemoUI
 				for (int i=0; i < diskist.nCount; i++)
 				{
 					disksInfo[i] = (DS_DISK) Marshal.PtrToStructure( diskInfoPtr, typeof(DS_DISK));
-					diskInfoPtr = new IntPtr(diskInfoPtr.ToInt32() + Marshal.SizeOf( disksInfo[i]));
+					diskInfoPtr = new IntPtr(diskInfoPtr.ToInt64() + Marshal.SizeOf( disksInfo[i]));
 				}
 			}
 			return disksInfo;

@@ -118,7 +118,7 @@ namespace DemoUI
             for(int i = 0; i < nSize; i++)
             {
                 mirrorConfigs[i] = (DsApiStructure.DS_MIRRORCONFIG)Marshal.PtrToStructure(pList, typeof(DsApiStructure.DS_MIRRORCONFIG));
-                pList = new IntPtr(pList.ToInt32() + Marshal.SizeOf(mirrorConfigs[i]));
+                pList = new IntPtr(pList.ToInt64() + Marshal.SizeOf(mirrorConfigs[i]));
             }
             return mirrorConfigs;
         }
@@ -143,7 +143,7 @@ namespace DemoUI
                     for (int j = 0; j < resultListAPI.nCount; j++)
                     {
                         diskList1[j] = (DsApiStructure.DS_DISK)Marshal.PtrToStructure(pdiskList1, typeof(DsApiStructure.DS_DISK));
-                        pdiskList1 = new IntPtr(pdiskList1.ToInt32() + Marshal.SizeOf(diskList1[j]));
+                        pdiskList1 = new IntPtr(pdiskList1.ToInt64() + Marshal.SizeOf(diskList1[j]));
 
                         diskName = diskList1[j].diskName;
                     }
@@ -316,7 +316,7 @@ namespace DemoUI
             for (int j = 0; j < diskList.nCount; j++)
             {
                 tmpDisks[j] = (DsApiStructure.DS_DISK)Marshal.PtrToStructure(pdiskList, typeof(DsApiStructure.DS_DISK));
-                pdiskList = new IntPtr(pdiskList.ToInt32() + Marshal.SizeOf(tmpDisks[j]));
+                pdiskList = new IntPtr(pdiskList.ToInt64() + Marshal.SizeOf(tmpDisks[j]));
                 protectedDisks[index] = tmpDisks[j];
             }
             return tmpDisks;
@@ -353,7 +353,7 @@ namespace DemoUI
                             for (int j = 0; j < diskListB.nCount; j++)
                             {
                                 diskList[j] = (DsApiStructure.DS_DISK)Marshal.PtrToStructure(diskListPtrTmp, typeof(DsApiStructure.DS_DISK));
-                                diskListPtrTmp = new IntPtr(diskListPtrTmp.ToInt32() + Marshal.SizeOf(diskList[j]));
+                                diskListPtrTmp = new IntPtr(diskListPtrTmp.ToInt64() + Marshal.SizeOf(diskList[j]));
                             }
                             serverName = diskList[0].svrProp.serverName;
                             storageName = diskList[0].diskProp.diskName;

@@ -485,7 +485,7 @@ private bool hasMountSnapshotForRestore()
 					
 					return true;
 				}	
-				ptr = new System.IntPtr(ptr.ToInt32() + Marshal.SizeOf(snapshotList[i]));
+				ptr = new System.IntPtr(ptr.ToInt64() + Marshal.SizeOf(snapshotList[i]));
 			}
 			freeSnapshotList(list);
 			return false;
@@ -559,7 +559,7 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 						 return;
 					   }
 				    }
-				    ptr = new System.IntPtr(ptr.ToInt32() + Marshal.SizeOf(snapshotList[i]));
+				    ptr = new System.IntPtr(ptr.ToInt64() + Marshal.SizeOf(snapshotList[i]));
 			    }
 			    freeSnapshotList(list);
 			}
@@ -621,7 +621,7 @@ private bool getSelectedSnapshot()
 					freeSnapshotList(list);
 					return true;
 				}	
-				ptr = new System.IntPtr(ptr.ToInt32() + Marshal.SizeOf(snapshotList[i]));
+				ptr = new System.IntPtr(ptr.ToInt64() + Marshal.SizeOf(snapshotList[i]));
 			}
 			freeSnapshotList(list);
 			return false;

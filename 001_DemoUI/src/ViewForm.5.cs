@@ -336,7 +336,7 @@ namespace DemoUI
                             n++;
                         }
 
-                        ptr = new IntPtr(ptr.ToInt32() + Marshal.SizeOf(shotandit[i]));
+                        ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(shotandit[i]));
                     }
 
                     //free
@@ -419,7 +419,7 @@ namespace DemoUI
                     isnoDrive = true;
                 }
 
-                ptr = new IntPtr(ptr.ToInt32() + Marshal.SizeOf(disks[i]));
+                ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(disks[i]));
             }
 
             if (isnoDrive && !isMountDrive)
@@ -508,7 +508,7 @@ namespace DemoUI
                     {
                         parti[i] = (DS_CONFLICTPARTITION)Marshal.PtrToStructure(ptr, typeof(DS_CONFLICTPARTITION));
                         dlg.setConflictBox("Disk " + parti[i].diskNo + " Partition " + parti[i].diskKey.nPartitionNo);
-                        ptr = new IntPtr(ptr.ToInt32() + Marshal.SizeOf(parti[i]));
+                        ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(parti[i]));
                     }
 
                     dlg.ShowDialog();

@@ -224,7 +224,7 @@ namespace DemoUI
 			for(int i = 0; i < serverCount; ++i)
 			{
 				arrEventInfo[i] = (ISServerInfo)Marshal.PtrToStructure(ptrInfo, typeof(ISServerInfo));		
-				ptrInfo = new IntPtr(ptrInfo.ToInt32() + Marshal.SizeOf(arrEventInfo[i]));	
+				ptrInfo = new IntPtr(ptrInfo.ToInt64() + Marshal.SizeOf(arrEventInfo[i]));	
 			}
 
 			return arrEventInfo;
