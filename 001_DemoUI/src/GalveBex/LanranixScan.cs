@@ -112,7 +112,9 @@ namespace GalveBex
 				Close();
 
 			m_localEndPoint = new IPEndPoint(IPAddress.Any, LanranixDiscoverPacket.DEFAULT_DISCOVERPORT);
-			m_remoteEndPoint = new IPEndPoint(IPAddress.Broadcast, LanranixDiscoverPacket.DEFAULT_DISCOVERPORT);
+			// The DiscoveryAddress setting of the exe's config names the target; the broadcast address when it is absent.
+			string target = System.Configuration.ConfigurationSettings.AppSettings["DiscoveryAddress"];
+			m_remoteEndPoint = new IPEndPoint(target == null ? IPAddress.Broadcast : IPAddress.Parse(target), LanranixDiscoverPacket.DEFAULT_DISCOVERPORT);
 			m_udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 			// Broadcast has to be enabled before SendTo can target the broadcast address, and
 			// ReuseAddress lets the bind succeed while another socket holds the same port.
