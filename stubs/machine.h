@@ -17,7 +17,7 @@
 
 typedef void (*machine_line_fn)(char fields[][MACHINE_FIELD_LEN], int count, void *ctx);
 
-static void machine_path(char *path, size_t size)
+static inline void machine_path(char *path, size_t size)
 {
     const char *env = getenv("DEMOUI_MACHINE");
     Dl_info info;
@@ -32,7 +32,7 @@ static void machine_path(char *path, size_t size)
 }
 
 /* Calls fn for every line whose first word is kind; returns the number of such lines. */
-static int machine_lines(const char *kind, int max, machine_line_fn fn, void *ctx)
+static inline int machine_lines(const char *kind, int max, machine_line_fn fn, void *ctx)
 {
     char path[1024], line[1024], fields[MACHINE_FIELDS][MACHINE_FIELD_LEN];
     FILE *f;
@@ -66,7 +66,7 @@ static int machine_lines(const char *kind, int max, machine_line_fn fn, void *ct
 }
 
 /* The folder the stand-ins keep their state in: DEMOUI_STUB_DIR, else $HOME/.demoui-stubs. */
-static void stub_dir(char *path, size_t size)
+static inline void stub_dir(char *path, size_t size)
 {
     const char *env = getenv("DEMOUI_STUB_DIR");
     if (env && *env) snprintf(path, size, "%s", env);
