@@ -12,6 +12,14 @@ namespace DemoUI
             Application.Run(new ViewForm());
         }
 
+        // Mono raises Load from a CreateControl nested in CreateHandle; when Load closes the window
+        // (licence cancelled, second instance, config failure) the outer CreateControl would go on
+        // with the destroyed handle and end in a NullReferenceException in XplatUIX11.SetMenu.
+        protected override void OnCreateControl()
+        {
+            if (IsHandleCreated) base.OnCreateControl();
+        }
+
 
         public void updatePanel()
         {
