@@ -3,7 +3,9 @@
  * written for this project. It binds the discovery port (UDP 11575) on each address the machine
  * input's server lines answer at, and answers every discovery request (magic "IPSTOR DISCOVER",
  * type MSG_TYPE_GET) there with one MSG_TYPE_GET_R packet per server answering at that address,
- * carrying the server's host name and that address, sent back to the sender's address and port.
+ * carrying the server's host name and that address, sent back to the sender's address and port
+ * from a second socket on that address (an ephemeral port: the program's socket holds the discovery
+ * port with SO_REUSEPORT, set by Mono, and a reply from that port to that port is lost in the gVisor sandbox).
  * Start: appliance [seconds]; it ends by itself after seconds (default 300) or when killed.
  */
 #include "machine.h"
@@ -34,7 +36,7 @@ static void on_server(char f[][MACHINE_FIELD_LEN], int n, void *ctx)
 int main(int argc, char **argv)
 {
     struct pollfd fds[MAX_SERVERS];
-    int bound[MAX_SERVERS], nfds = 0, i, j, one = 1;
+    int bound[MAX_SERVERS], reply[MAX_SERVERS], nfds = 0, i, j, one = 1;
     machine_lines("server", 3, on_server, NULL);
     for (i = 0; i < count; i++) {
         struct sockaddr_in sa = { .sin_family = AF_INET, .sin_port = htons(PORT) };
@@ -44,6 +46,9 @@ int main(int argc, char **argv)
         fds[nfds].events = POLLIN;
         setsockopt(fds[nfds].fd, SOL_SOCKET, SO_REUSEADDR, &one, sizeof one);
         if (bind(fds[nfds].fd, (struct sockaddr *)&sa, sizeof sa) != 0) { perror(addrs[i]); return 1; }
+        sa.sin_port = 0;
+        reply[nfds] = socket(AF_INET, SOCK_DGRAM, 0);
+        if (bind(reply[nfds], (struct sockaddr *)&sa, sizeof sa) != 0) { perror(addrs[i]); return 1; }
         bound[nfds++] = i;
     }
     if (nfds == 0) { fprintf(stderr, "appliance: no server line in the machine input\n"); return 1; }
@@ -64,7 +69,7 @@ int main(int argc, char **argv)
                 out[16] = MSG_TYPE_GET_R;
                 memcpy(out + HOSTNAME_START, names[j], strnlen(names[j], 20));
                 memcpy(out + IPADDR_START, addrs[j], strnlen(addrs[j], 16));
-                sendto(fds[i].fd, out, sizeof out, 0, (struct sockaddr *)&from, len);
+                sendto(reply[i], out, sizeof out, 0, (struct sockaddr *)&from, len);
             }
         }
     }
