@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DemoUI.DsApiStructure;
 using Xunit;
@@ -26,6 +27,259 @@ namespace DemoUI.Tests
 				Assert.NotEqual("", Behind.Text(f, "nextBackupLabel"));
 				Assert.Contains(System.Net.Dns.GetHostName(), File.ReadAllText(Path.Combine(Stand.Bin, "ExpressInfo.xml")));
 				Assert.Equal(2000, Priv.Get<Timer>(f, "statusTimer").Interval);
+			}
+			});
+		}
+
+		// the main window shown as the user sees it (its Load, which holds the licence branch, unhooked)
+		static void Show(ViewForm f)
+		{
+			f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, "ViewForm_Load");
+			f.Show();
+		}
+
+		static string Res(string name) { return GlobalCaller.g_config.getRescoureString(name); }
+
+		// the service's policy line for a disk: fields 7, 8, 9 are day of week, start time, period in days
+		static string[] Policy(Stand stand, string disk)
+		{
+			return stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("policy " + disk + " ")).Split(' ');
+		}
+
+		[Fact]
+		public void J6_ProtectDiskWizard()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				stand.Modal.Answer = w =>
+				{
+					if (!(w is protectdisk)) return false;
+					ListBox list = Priv.Get<ListBox>(w, "diskList");
+					Button next = Priv.Get<Button>(w, "nextButton");
+					list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.StartsWith("Data disk"));
+					next.PerformClick();
+					list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.Contains("@1002"));
+					next.PerformClick();
+					Priv.Get<ComboBox>(w, "dayCombo").SelectedIndex = 3;
+					Priv.Get<DateTimePicker>(w, "timePicker").Value = DateTime.Today.AddHours(21.5);
+					next.PerformClick();
+					return true;
+				};
+				Priv.Click(f, "protectedButton_Click");
+				Assert.Equal(new[] { "policy", "DISK-0002", "0", "SRV-1002", "0", "2", "3", "2", "77400", "7" }, Policy(stand, "DISK-0002").Take(10));
+				Assert.Equal("Data disk", Behind.Text(f, "protectedDiskCombo"));
+				Assert.Equal("1002", Behind.Text(f, "StorageIDLabel"));
+				Assert.Equal(Res("WaitingForInit"), Behind.Text(f, "activityLabel"));
+				DateTime due = DateTime.Parse(Behind.Text(f, "nextBackupLabel"));
+				Assert.Equal(DayOfWeek.Tuesday, due.DayOfWeek);
+				Assert.Equal(new TimeSpan(21, 30, 0), due.TimeOfDay);
+				Assert.InRange(due, DateTime.Now, DateTime.Now.AddDays(7));
+				Assert.True(Priv.Get<Timer>(f, "statusTimer").Enabled);
+			}
+			});
+		}
+
+		[Fact]
+		public void J7_SwitchProtectedDisk()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				DS_ENABLEMIRRORPARAM param = new DS_ENABLEMIRRORPARAM();
+				param.mirrorConfig.diskKey.diskID = "DISK-0001";
+				param.mirrorConfig.diskKey.nPartitionNo = 2;
+				param.mirrorConfig.mirrorKey.diskID = "SRV-1003";
+				param.mirrorConfig.schedule.periodDays = 0x7fffffff;
+				Assert.Equal(0, GlobalCaller.g_apiCaller.enableMirror(ref param));
+				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(Priv.Get<DS_MIRRORCONFIG>(f, "m_currentCongif").diskKey));
+				Priv.Call(f, "setupMainForm");
+				Behind.Select(f, 0);
+				Show(f);
+				ComboBox combo = Priv.Get<ComboBox>(f, "protectedDiskCombo");
+				Action<int> pick = i => { combo.SelectedIndex = i; Priv.Click(f, "protectedDiskCombo_SelectionChangeCommitted"); };
+
+				pick(1);
+				Assert.Equal("Program partition", combo.Text);
+				Assert.Equal("1003", Behind.Text(f, "StorageIDLabel"));
+				Assert.Equal("20GB", Behind.Text(f, "sizeText"));
+				Assert.Equal(Res("NoSchedule"), Behind.Text(f, "nextBackupLabel"));
+
+				Priv.Click(f, "scheduleButton_Click");
+				Assert.Equal(8, Priv.Get<ComboBox>(f, "dayCombo").SelectedIndex);
+				pick(0);
+				Assert.Equal(0, Priv.Get<ComboBox>(f, "dayCombo").SelectedIndex);
+				Assert.Equal(new TimeSpan(22, 0, 0), Priv.Get<DateTimePicker>(f, "timePicker").Value.TimeOfDay);
+				Assert.EndsWith("22:00:00", Behind.Text(f, "nextBackLabel"));
+
+				Assert.True(Priv.Pump(() => Behind.Text(f, "lastBackLabel") != Res("NeverBackup"), 20));
+				Priv.Click(f, "restoreButton_Click");
+				ListView backups = Priv.Get<ListView>(f, "backupsList");
+				Assert.Equal(1, backups.Items.Count);
+				pick(1);
+				Assert.Equal(0, backups.Items.Count);
+				pick(0);
+				Assert.Equal(1, backups.Items.Count);
+			}
+			});
+		}
+		[Fact]
+		public void J8_BackUpNow()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				Environment.SetEnvironmentVariable("DSKSFAPI_SPEED", "2000000");	// ~5 s of data: status ticks see it move
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				Show(f);
+				Label activity = Priv.Get<Label>(f, "activityLabel");
+				ProgressBar bar = Priv.Get<ProgressBar>(f, "progressBar");
+				var shown = new System.Collections.Generic.List<string>();
+				activity.TextChanged += delegate { shown.Add(activity.Text + "|" + bar.Value + "|" + bar.Visible); };
+				Priv.Click(f, "backUpNowMenu_Click");
+				Assert.False(Priv.Get<Button>(f, "backupNowButton").Enabled);
+				Assert.True(Priv.Pump(() => Behind.Text(f, "lastBackupLabel") != Res("NeverBackup"), 30), string.Join("\n", shown));
+				var re = new System.Text.RegularExpressions.Regex("^" + Res("Sync") + @"(\d+)% complete, (\d+) KB/s, \d+ (second|minute)\(s\) left\|(\d+)\|True$");
+				var moving = shown.Select(s => re.Match(s)).Where(m => m.Success).ToList();
+				Assert.True(moving.Count > 0, string.Join("\n", shown));
+				Assert.InRange(int.Parse(moving[0].Groups[1].Value), 1, 99);
+				Assert.Equal(moving[0].Groups[1].Value, moving[0].Groups[4].Value);
+				Assert.InRange(int.Parse(moving[0].Groups[2].Value), 1250, 2100);
+				Assert.InRange(DateTime.Parse(Behind.Text(f, "lastBackupLabel")), DateTime.Now.AddSeconds(-20), DateTime.Now);
+				Assert.Contains("snap DISK-0002 0 ", stand.State("dsksfapi.state"));
+				Assert.True(Priv.Pump(() => activity.Text == Res("WaitingForSync"), 5));
+				Assert.False(bar.Visible);
+				Assert.True(Priv.Get<Button>(f, "backupNowButton").Enabled);
+			}
+			});
+		}
+
+		[Fact]
+		public void J9_StopCurrentActivity()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				Button stop = Priv.Get<Button>(f, "stopButton");
+				Environment.SetEnvironmentVariable("DSKSFAPI_SPEED", "1000000");	// 10 s of data
+				Priv.Click(f, "backupNowButton_Click");
+				Assert.True(Priv.Pump(() => stop.Enabled, 10));
+				Priv.Click(f, "stopCurrnetActivityMenu_Click");
+				Assert.Contains("The backup of Data disk was canceled.", stand.State("dsksfapi.state"));
+				Assert.True(Priv.Pump(() => Behind.Text(f, "activityLabel") == Res("WaitingForInit"), 5));
+				Assert.DoesNotContain("snap DISK-0002", stand.State("dsksfapi.state"));
+
+				// a restore from a backup: the stop is confirmed first
+				Environment.SetEnvironmentVariable("DSKSFAPI_SPEED", "8000000");
+				Priv.Click(f, "backupNowButton_Click");
+				Assert.True(Priv.Pump(() => Behind.Text(f, "lastBackupLabel") != Res("NeverBackup"), 20));
+				Priv.Click(f, "restoreButton_Click");
+				Environment.SetEnvironmentVariable("DSKSFAPI_SPEED", "1000000");
+				Assert.Equal(0, GlobalCaller.g_apiCaller.rollback(Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey));
+				Assert.True(Priv.Pump(() => Priv.Get<DS_MIRRORSTAT>(f, "m_currentState").state == DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING, 10));
+				Priv.Click(f, "stopButton_Click");
+				Assert.Contains(Res("StopRollBackActivity"), stand.Modal.All);
+				Assert.Contains("The restore of Data disk was canceled.", stand.State("dsksfapi.state"));
+			}
+			});
+		}
+
+		[Fact]
+		public void J10_SchedulePanelApply()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				Priv.Click(f, "scheduleButton_Click");
+				ComboBox day = Priv.Get<ComboBox>(f, "dayCombo");
+				DateTimePicker time = Priv.Get<DateTimePicker>(f, "timePicker");
+				Assert.Equal(0, day.SelectedIndex);
+				Assert.Equal(new TimeSpan(22, 0, 0), time.Value.TimeOfDay);
+				Assert.Equal(Res("NeverBackup"), Behind.Text(f, "lastBackLabel"));
+				Assert.EndsWith("22:00:00", Behind.Text(f, "nextBackLabel"));
+
+				day.SelectedIndex = 6;
+				time.Value = DateTime.Today.AddHours(7.25);
+				Priv.Click(f, "applyButton_Click");
+				Assert.Contains("The backup schedule of Data disk is now every Friday at 07:15.", stand.State("dsksfapi.state"));
+				Assert.Contains(Res("ChangeScheduleText"), stand.Modal.All);
+				Assert.True(Priv.Pump(() => Behind.Text(f, "nextBackLabel").EndsWith("07:15:00"), 5));
+				DateTime due = DateTime.Parse(Behind.Text(f, "nextBackLabel"));
+				Assert.Equal(DayOfWeek.Friday, due.DayOfWeek);
+				Assert.InRange(due, DateTime.Now, DateTime.Now.AddDays(7));
+
+				day.SelectedIndex = 8;
+				Priv.Click(f, "dayCombo_SelectionChangeCommitted");
+				Assert.False(time.Enabled);
+				Priv.Click(f, "applyButton_Click");
+				Assert.Contains("The backup schedule of Data disk is now no schedule.", stand.State("dsksfapi.state"));
+				Assert.True(Priv.Pump(() => Behind.Text(f, "nextBackLabel") == Res("NoSchedule"), 5));
+				Assert.Equal(Res("None"), Behind.Text(f, "activityLabel"));
+			}
+			});
+		}
+
+		[Fact]
+		public void J14_StopAllBackups()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				Priv.Click(f, "backupNowButton_Click");
+				Assert.True(Priv.Pump(() => Behind.Text(f, "lastBackupLabel") != Res("NeverBackup"), 20));
+				Priv.Click(f, "restoreButton_Click");
+				Assert.Equal(0, GlobalCaller.g_apiCaller.mountSnapshot(ref Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey));
+				string views = Path.Combine(stand.Dir, "views");
+				Assert.Single(Directory.GetDirectories(views));
+
+				Priv.Click(f, "stopAllBackupsMenu_Click");
+				Assert.Contains(Res("RemoveProtectionPart4"), stand.Modal.All);
+				Assert.Contains(Res("NoPolicy"), stand.Modal.All);
+				Assert.Empty(Directory.GetDirectories(views));
+				Assert.DoesNotContain("policy DISK-0002", stand.State("dsksfapi.state"));
+				Assert.Empty(Priv.Get<ComboBox>(f, "protectedDiskCombo").Items);
+				Assert.Equal("", Behind.Text(f, "serverNameLabel"));
+				Assert.False(Priv.Get<Button>(f, "backupNowButton").Enabled);
+				Assert.True(Priv.Get<Button>(f, "protectedButton").Enabled);
+				Assert.False(Priv.Get<Timer>(f, "statusTimer").Enabled);
+			}
+			});
+		}
+
+		[Fact]
+		public void J15_TakeXray()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				string path = Path.Combine(stand.Dir, "xray.cab");
+				stand.Modal.Answer = w =>
+				{
+					ComboBox name = Modal.Controls(w).OfType<ComboBox>().First(c => c.Text.StartsWith("dsxray_" + DateTime.Now.Year));
+					name.Text = path;
+					return Modal.Press(w, "Save");
+				};
+				Priv.Click(f, "takXrayMenu_Click");
+				Assert.Contains("DISK-0002 part 0 -> SRV-1002", File.ReadAllText(path));
 			}
 			});
 		}
