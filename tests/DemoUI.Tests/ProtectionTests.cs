@@ -283,5 +283,154 @@ namespace DemoUI.Tests
 			}
 			});
 		}
+		[Fact]
+		public void StatusViewArithmetic()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = new ViewForm();
+				Func<uint, uint, uint, uint> percent = (start, done, dirty) => (uint)Priv.Call(f, "getCurrentPercentage", start, done, dirty);
+				Assert.Equal(25u, percent(100, 300, 600));	// measured from the start of the activity
+				Assert.Equal(67u, percent(0, 2, 1));
+				Assert.Equal(0u, percent(0, 0, 10));
+				Assert.Equal(100u, percent(0, 0, 0));
+
+				Func<uint, uint, int, double> speed = (end, start, diff) => (double)Priv.Call(f, "getSpeed", end, start, diff);
+				Assert.Equal(1024d, speed(3072, 1024, 2));
+				Assert.Equal(0d, speed(1024, 3072, 2));
+				Assert.Equal(0d, speed(3072, 1024, 0));
+
+				// KB/s between two status reads of the same activity; its first read, and a new activity, give 0
+				DS_MIRRORSTAT stat = new DS_MIRRORSTAT();
+				stat.state = DS_ENUM_MIRRORSTATE.DS_MSTATE_SNAPSHOTING;
+				Priv.Set(f, "m_lastState", DS_ENUM_MIRRORSTATE.DS_MSTATE_SNAPSHOTING);
+				Func<uint, double> current = done =>
+				{
+					stat.curProgress.progress.snapshotProgress.totalDone = done;
+					stat.curProgress.progress.rollbackProgress.totalDone = done;
+					int before = Priv.Get<int>(f, "m_lastTime") - 4;
+					Priv.Set(f, "m_lastTime", before);
+					double kbs = (double)Priv.Call(f, "getCurrentSpeed", stat);
+					return kbs * (Priv.Get<int>(f, "m_lastTime") - before);	// KB moved
+				};
+				Assert.Equal(0d, current(1000000));
+				Assert.Equal(4000d, current(5096000), 6);
+				stat.state = DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING;
+				Assert.Equal(0d, current(9192000));
+
+				Func<double, uint, string> left = (kbs, dirty) => (string)Priv.Call(f, "calculateLeftTime", kbs, dirty);
+				Assert.Null(left(0, 1000));
+				Assert.Equal("30" + Res("SecondLeft"), left(2, 61440));
+				Assert.Equal("1" + Res("MinutesLeft"), left(1, 92160));
+				Assert.Equal("2" + Res("HoursLeft"), left(1, 8400 * 1024));	// 2 h 20 min
+				Assert.Equal("3" + Res("HoursLeft"), left(1, 9600 * 1024));	// 2 h 40 min
+			}
+			});
+		}
+
+		[Fact]
+		public void NextBackupTime()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = new ViewForm();
+				Func<int, int, int, int, DateTime> next = (dayOfWeek, start, period, init) =>
+				{
+					DS_SCHEDULE s = new DS_SCHEDULE { dayOfWeek = dayOfWeek, startTime = start, periodDays = period };
+					int t = (int)Priv.Call(f, "getNextSyncTime", s, init);
+					return t == 0 ? DateTime.MinValue : DateTimeOffset.FromUnixTimeSeconds(t).LocalDateTime;
+				};
+				DateTime today = DateTime.Today;
+				int wday = (int)today.DayOfWeek;
+				Assert.Equal(today.AddDays(1), next(-1, 0, 1, 0));	// daily, the hour has passed today
+				Assert.Equal(today.AddSeconds(86399), next(-1, 86399, 1, 0));
+				Assert.Equal(today.AddDays(1), next((wday + 1) % 7, 0, 7, 0));	// weekly
+				Assert.Equal(today.AddDays(7), next(wday, 0, 7, 0));
+				Assert.Equal(today.AddSeconds(86399), next(wday, 86399, 7, 0));
+				int enabled = (int)new DateTimeOffset(today.AddDays(3).AddHours(12)).ToUnixTimeSeconds();
+				Assert.Equal(today.AddDays(4), next(-1, 0, 1, enabled));	// not before the policy was enabled
+				Assert.Equal(DateTime.MinValue, next(-1, 0, 0x7fffffff, 0));	// no schedule
+				Assert.Equal(DateTime.MinValue, next(-1, 0, 0, 0));
+			}
+			});
+		}
+
+		[Fact]
+		public void StatusViewLostDisks()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				Action<string> machine = edits =>
+				{
+					Environment.SetEnvironmentVariable("DEMOUI_MACHINE", edits == null ? null : stand.Machine(edits));
+					Priv.Click(f, "statusTimer_Tick");
+				};
+				const string mirror = "serverdisk backup-server SRV-1002|# gone\n", primary = "disk      DISK-0002 1 10240 Data disk|# gone";
+				machine(mirror);
+				Assert.Equal(Res("MirrorDiskLost"), Behind.Text(f, "statusLabel"));
+				Assert.Equal(Res("MirrorDiskLost"), Behind.Text(f, "serverNameLabel"));
+				Assert.Equal(Res("NotAvailable"), Behind.Text(f, "StorageIDLabel"));
+				Assert.Equal(Res("Unknown"), Behind.Text(f, "lastBackupLabel"));
+				Assert.Equal(Res("Unknown"), Behind.Text(f, "nextBackupLabel"));
+				Assert.False(Priv.Get<Button>(f, "backupNowButton").Enabled);
+
+				machine(primary);
+				Assert.Equal(Res("PrimaryDiskLost"), Behind.Text(f, "statusLabel"));
+				Assert.Equal(Res("Unknown"), Behind.Text(f, "sizeText"));
+				Assert.Equal("Offline(Disk DISK-0002 Partition 0)", Behind.Text(f, "protectedDiskCombo"));
+				Assert.Equal(Res("NeverBackup"), Behind.Text(f, "lastBackupLabel"));
+				Assert.Equal(Res("Unknown"), Behind.Text(f, "nextBackupLabel"));
+				Assert.False(Priv.Get<Button>(f, "backupNowButton").Enabled);
+
+				machine(mirror + primary);
+				Assert.Equal(Res("BothDiskLost"), Behind.Text(f, "statusLabel"));
+				Assert.Equal(Res("MirrorOffline"), Behind.Text(f, "serverNameLabel"));
+				Assert.Equal(Res("Unknown"), Behind.Text(f, "lastBackupLabel"));
+
+				machine(null);	// the disks are back
+				Assert.Equal(Res("Normal"), Behind.Text(f, "statusLabel"));
+				Assert.Equal("Data disk", Behind.Text(f, "protectedDiskCombo"));
+				Assert.Equal("1002", Behind.Text(f, "StorageIDLabel"));
+				Assert.True(Priv.Get<Button>(f, "backupNowButton").Enabled);
+			}
+			});
+		}
+
+		[Fact]
+		public void UnknownDiskKey()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Func<string, int, string> name = (id, part) =>
+				{
+					DS_MIRRORCONFIG config = new DS_MIRRORCONFIG();
+					config.diskKey.diskID = id;
+					config.diskKey.nPartitionNo = part;
+					config.mirrorKey = config.diskKey;
+					Priv.Set(f, "m_currentCongif", config);
+					object[] args = { "", "" };
+					Priv.Call(f, "getBackupServerName", args);
+					Assert.Equal(new object[] { Res("MirrorDiskLost"), Res("NotAvailable") }, args);
+					args = new object[] { "" };
+					Priv.Call(f, "getCurrentDiskInfo", args);
+					return (string)args[0];
+				};
+				Assert.Equal("Offline(Disk DISK-9999 Partition 0)", name("DISK-9999", 0));
+				Assert.Equal("Offline(Disk DISK-0002 Partition 7)", name("DISK-0002", 7));
+				Assert.False(GlobalCaller.g_apiCaller.isNoConnection);
+			}
+			});
+		}
 	}
 }
