@@ -59,16 +59,21 @@ namespace DemoUI.Tests
 					if (!(w is protectdisk)) return false;
 					ListBox list = Priv.Get<ListBox>(w, "diskList");
 					Button next = Priv.Get<Button>(w, "nextButton");
-					list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.StartsWith("Data disk"));
-					next.PerformClick();
-					list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.Contains("@1002"));
-					next.PerformClick();
-					Priv.Get<ComboBox>(w, "dayCombo").SelectedIndex = 3;
-					Priv.Get<DateTimePicker>(w, "timePicker").Value = DateTime.Today.AddHours(21.5);
-					next.PerformClick();
+					w.BeginInvoke((Action)(() =>	// from the wizard's own loop, so that its message boxes are answered
+					{
+						next.PerformClick();	// nothing picked
+						list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.StartsWith("Data disk"));
+						next.PerformClick();
+						list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.Contains("@1002"));
+						next.PerformClick();
+						Priv.Get<ComboBox>(w, "dayCombo").SelectedIndex = 3;
+						Priv.Get<DateTimePicker>(w, "timePicker").Value = DateTime.Today.AddHours(21.5);
+						next.PerformClick();
+					}));
 					return true;
 				};
 				Priv.Click(f, "protectedButton_Click");
+				Assert.Contains(Res("SelectOneDisk"), stand.Modal.All);
 				Assert.Equal(new[] { "policy", "DISK-0002", "0", "SRV-1002", "0", "2", "3", "2", "77400", "7" }, Policy(stand, "DISK-0002").Take(10));
 				Assert.Equal("Data disk", Behind.Text(f, "protectedDiskCombo"));
 				Assert.Equal("1002", Behind.Text(f, "StorageIDLabel"));
@@ -120,11 +125,11 @@ namespace DemoUI.Tests
 				Assert.True(Priv.Pump(() => Behind.Text(f, "lastBackLabel") != Res("NeverBackup"), 20));
 				Priv.Click(f, "restoreButton_Click");
 				ListView backups = Priv.Get<ListView>(f, "backupsList");
-				Assert.Equal(1, backups.Items.Count);
+				Assert.Single(backups.Items);
 				pick(1);
-				Assert.Equal(0, backups.Items.Count);
+				Assert.Empty(backups.Items);
 				pick(0);
-				Assert.Equal(1, backups.Items.Count);
+				Assert.Single(backups.Items);
 			}
 			});
 		}
