@@ -40,12 +40,6 @@ namespace DemoUI.Tests
 
 		static string Res(string name) { return GlobalCaller.g_config.getRescoureString(name); }
 
-		// the service's policy line for a disk: fields 7, 8, 9 are day of week, start time, period in days
-		static string[] Policy(Stand stand, string disk)
-		{
-			return stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("policy " + disk + " ")).Split(' ');
-		}
-
 		[Fact]
 		public void J6_ProtectDiskWizard()
 		{
@@ -74,7 +68,9 @@ namespace DemoUI.Tests
 				};
 				Priv.Click(f, "protectedButton_Click");
 				Assert.Contains(Res("SelectOneDisk"), stand.Modal.All);
-				Assert.Equal(new[] { "policy", "DISK-0002", "0", "SRV-1002", "0", "2", "3", "2", "77400", "7" }, Policy(stand, "DISK-0002").Take(10));
+				// the service's policy: disk, backup disk, periodic mode, then day of week 2, 21:30, every 7 days
+				string policy = stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("policy "));
+				Assert.StartsWith("policy DISK-0002 0 SRV-1002 0 2 3 2 77400 7 ", policy);
 				Assert.Equal("Data disk", Behind.Text(f, "protectedDiskCombo"));
 				Assert.Equal("1002", Behind.Text(f, "StorageIDLabel"));
 				Assert.Equal(Res("WaitingForInit"), Behind.Text(f, "activityLabel"));
@@ -105,7 +101,7 @@ namespace DemoUI.Tests
 				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(Priv.Get<DS_MIRRORCONFIG>(f, "m_currentCongif").diskKey));
 				Priv.Call(f, "setupMainForm");
 				Behind.Select(f, 0);
-				Show(f);
+				Show(f);	// the combo refreshes the panel that is visible
 				ComboBox combo = Priv.Get<ComboBox>(f, "protectedDiskCombo");
 				Action<int> pick = i => { combo.SelectedIndex = i; Priv.Click(f, "protectedDiskCombo_SelectionChangeCommitted"); };
 
