@@ -50,18 +50,26 @@ namespace DemoUI.Tests
 
 		static int Main(string[] args)
 		{
+			int code = 0;
 			try
 			{
 				Type type = typeof(Child).Assembly.GetType(args[0]);
 				type.GetMethod(args[1]).Invoke(Activator.CreateInstance(type), null);
-				return 0;
 			}
 			catch (Exception e)
 			{
 				Console.WriteLine((e.InnerException ?? e).ToString());
-				return 1;
+				code = 1;
 			}
+			// ends at once: Mono's shutdown otherwise waits up to ~40 s for a GDI+ finalizer stuck on a gone X drawable
+			Console.Out.Flush();
+			Console.Error.Flush();
+			_exit(code);
+			return code;
 		}
+
+		[System.Runtime.InteropServices.DllImport("libc")]
+		static extern void _exit(int status);
 	}
 
 	public class Stand : IDisposable
