@@ -237,6 +237,11 @@ namespace DemoUI
                     return;
                 }
 
+                // the thread gets its own key: right after starting it this handler resets
+                // m_selectedSnapShot and frees the list its owner key points into
+                this.m_viewKey = this.m_selectedSnapShot.snapshotKey;
+                this.m_viewKey.ownerKey = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSKEY_DISK)));
+                Marshal.StructureToPtr(this.m_currentCongif.diskKey, this.m_viewKey.ownerKey, false);
                 Thread thread = new Thread(new ThreadStart(this.explorBackupView));
                 thread.Start();
 
@@ -364,7 +369,7 @@ namespace DemoUI
             long beginTick = Environment.TickCount;
             long endTick;
 
-            DSKEY_SNAPSHOT snapKey = this.m_selectedSnapShot.snapshotKey;
+            DSKEY_SNAPSHOT snapKey = this.m_viewKey;
             DS_DISKLIST list = new DS_DISKLIST();
             string errMsg = "";
 

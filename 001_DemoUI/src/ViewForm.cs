@@ -87,6 +87,7 @@ namespace DemoUI
 		private DS_ENUM_MIRRORSTATE m_lastState = DS_ENUM_MIRRORSTATE.DS_MSTATE_INITIALIZING;
 		private uint m_lastIO = 0;
 		private DS_SNAPSHOT m_selectedSnapShot;
+		private DSKEY_SNAPSHOT m_viewKey;
 		private DS_SNAPSHOT latestSnapShot;
 		private System.Windows.Forms.MenuItem aboutMenuItem;
 		private System.Windows.Forms.MenuItem backUpNowMenu;

@@ -148,7 +148,8 @@ namespace DemoUI.Tests
 					if (!f.Modal || !f.Visible || handled.Contains(f)) continue;
 					handled.Add(f);
 					Seen.Add(f.Text + "|" + Text(f));
-					if (!Answer(f)) Press(f, "OK", "Yes", "&OK", "Close", "Cancel");
+					// answered after this tick ends, so a dialog that the answer opens is answered too
+					f.BeginInvoke(new Action(() => { if (!Answer(f)) Press(f, "OK", "Yes", "&OK", "Close", "Cancel"); }));
 				}
 			};
 			timer.Start();
@@ -279,12 +280,13 @@ namespace DemoUI.Tests
 			Priv.Get<Timer>(f, "statusTimer").Start();
 		}
 
-		// a policy as the wizard enables it: the data disk backed up on the 12 GB server disk, daily at 22:00
-		public static void Protect(ViewForm f)
+		// a policy as the wizard enables it: by default the data disk backed up on the 12 GB server disk, daily at 22:00
+		public static void Protect(ViewForm f, string disk = "DISK-0002", int part = 0, string mirror = "SRV-1002")
 		{
 			DS_ENABLEMIRRORPARAM param = new DS_ENABLEMIRRORPARAM();
-			param.mirrorConfig.diskKey.diskID = "DISK-0002";
-			param.mirrorConfig.mirrorKey.diskID = "SRV-1002";
+			param.mirrorConfig.diskKey.diskID = disk;
+			param.mirrorConfig.diskKey.nPartitionNo = part;
+			param.mirrorConfig.mirrorKey.diskID = mirror;
 			param.mirrorConfig.mirrorMode = DS_ENUM_MIRRORMODE.DS_MMODE_PERIODIC;
 			param.mirrorConfig.schedule.scheduleType = DS_ENUM_SCHEDULETYPE.DS_SCHEDULE_PERIOD;
 			param.mirrorConfig.schedule.dayOfWeek = -1;
