@@ -1105,6 +1105,10 @@ int dsGetBootProperties(void *handle, BOOT_PROPERTIES *b)
     if (r) return end(r);
     memset(b, 0, sizeof *b);
     b->isRemoteBoot = M.remote ? 1 : 0;
+    if (!M.remote) {  /* started from its own disk: the local boot (system) disk */
+        toUtf16(b->bootDiskId, M.sysId, 260);
+        b->bootPartitionNo = M.sysPart;
+    }
     for (i = 0; M.remote && i < S.np; i++) {
         Policy *p = &S.p[i];
         Disk *mir = findDisk(p->mir, p->mirPart, NULL), *d = findDisk(p->disk, p->part, NULL);

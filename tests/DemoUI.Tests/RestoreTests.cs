@@ -12,12 +12,14 @@ namespace DemoUI.Tests
 		// a backup through the window's own button, then the restore panel showing it
 		static ListView Backup(ViewForm f, Stand stand)
 		{
-			int n = stand.State("dsksfapi.state").Split('\n').Count(l => l.StartsWith("snap "));
+			int n = Snaps(stand);
 			Priv.Click(f, "backupNowButton_Click");
-			Assert.True(Priv.Pump(() => stand.State("dsksfapi.state").Split('\n').Count(l => l.StartsWith("snap ")) > n, 30));
+			Assert.True(Priv.Pump(() => Snaps(stand) > n, 30));
 			Priv.Click(f, "restoreButton_Click");
 			return Priv.Get<ListView>(f, "backupsList");
 		}
+
+		static int Snaps(Stand stand) { return stand.State("dsksfapi.state").Split('\n').Count(l => l.StartsWith("snap ")); }
 
 		// selects a backup as a click does (the hidden window has no list handle and raises no event)
 		static void Pick(ViewForm f, ListView list, int i)
@@ -108,6 +110,165 @@ namespace DemoUI.Tests
 				Assert.Equal(GlobalCaller.g_config.getRescoureString("RestoreButton"), status);
 				Assert.Contains("ExitWindowsEx", stand.Log);
 				Assert.Contains(GlobalCaller.g_config.getRescoureString("RestoreDlgLabel1PXE").Substring(0, 10), stand.Modal.All);
+			}
+			});
+		}
+
+		[Fact]
+		public void J16_RepairConnection()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				EnableProgressBar bar = null;
+				stand.Modal.Answer = m => { bar = bar ?? m as EnableProgressBar; return m is EnableProgressBar; };
+				Priv.Click(f, "repairConnectionMenu_Click");
+				Assert.Equal(GlobalCaller.g_config.getRescoureString("RepairConnectionTitle"), bar.Text);
+				Assert.Contains(GlobalCaller.g_config.getRescoureString("RepairConnection2"), stand.Modal.All);
+				Assert.True(Priv.Get<MenuItem>(f, "repairConnectionMenu").Enabled);
+			}
+			});
+		}
+
+		[Fact]
+		public void J17_RemoteBootEnableNicChangeDisable()
+		{
+			Child.Run(() =>
+			{
+			const string machine = "install   DISK-0001 2|install   DISK-0001 1";
+			using (Stand stand = new Stand(machine))
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f, "DISK-0001", 1, "SRV-1003");
+				string nodes = null;
+				stand.Modal.Answer = m =>
+				{
+					if (!(m is RemoteBootDlg)) return m.Text == GlobalCaller.g_config.getRescoureString("NIChangedTitle") && Modal.Press(m, "No");
+					Priv.Get<ListView>(m, "NICListView").Items[0].Selected = true;
+					Modal.Press(m, GlobalCaller.g_config.getRescoureString("EnableButtonText"));
+					nodes = string.Join("\n", Priv.Get<TreeView>(m, "processTreeView").Nodes.Cast<TreeNode>().Select(n => n.Text));
+					return Modal.Press(m, GlobalCaller.g_config.getRescoureString("ClosedText"));
+				};
+				Priv.Click(f, "remoteBootMenu_Click");
+				Assert.Equal(8, nodes.Split('\n').Count(n => n.EndsWith(GlobalCaller.g_config.getRescoureString("SuccessText"))) + 2);
+				Assert.Contains("SRV-1003", File.ReadAllText(Path.Combine(Application.StartupPath, "PXEConfig.xml")));
+				Assert.StartsWith("pxe 1 000C294A1B2C 1 1003", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("pxe ")));
+				// another network card at the next start
+				stand.Machine(machine + "\n00-0C-29-4A-1B-2C|00-0C-29-4A-1B-2D");
+				Priv.Call(f, "checkNicChanged");
+				Assert.Contains(string.Format(GlobalCaller.g_config.getRescoureString("NIChangedText"), GlobalCaller.g_config.ProductName), stand.Modal.All);
+				// disable: progress category 1, then the reboot request
+				Priv.Click(f, "remoteBootMenu_Click");
+				Assert.Contains(GlobalCaller.g_config.getRescoureString("DisablePXERestartConfirm"), stand.Modal.All);
+				Assert.Contains("ExitWindowsEx", stand.Log);
+				Assert.StartsWith("pxe 0", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("pxe ")));
+			}
+			});
+		}
+
+		[Fact]
+		public void J20_ExitClosesViewsAndDisconnects()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				Backup(f, stand);
+				DSKEY_SNAPSHOT key = Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey;
+				Assert.Equal(0, GlobalCaller.g_apiCaller.mountSnapshot(ref key));
+				stand.Modal.Answer = m => m is EnableProgressBar;
+				Priv.Click(f, "exitMenuItem_Click");
+				Assert.Contains(GlobalCaller.g_config.getRescoureString("CloseMessage"), stand.Modal.All);
+				Assert.EndsWith(" 0", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
+				Assert.True(f.IsDisposed);
+				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
+			}
+			});
+		}
+
+		[Fact]
+		public void RestoreStatusPercentSpeedAndTimeLeft()
+		{
+			Child.Run(() =>
+			{
+				GlobalCaller.g_config = new LoadingConfig();
+				RestoreStatus r = new RestoreStatus();
+				Func<string, string> res = GlobalCaller.g_config.getRescoureString;
+				Assert.Equal(75u, Priv.Call(r, "getCurrentPercentage", 0u, 300u, 100u));
+				Assert.Equal(75u, Priv.Call(r, "getCurrentPercentage", 100u, 400u, 100u));
+				Assert.Equal(100u, Priv.Call(r, "getCurrentPercentage", 0u, 0u, 0u));
+				DS_MIRRORSTAT stat = new DS_MIRRORSTAT();
+				stat.totalDone = 3145728 + 1000;
+				Assert.Equal(1024.0, Priv.Call(r, "getCurrentSpeed", stat, 1000u));
+				Assert.Equal(0.0, Priv.Call(r, "getCurrentSpeed", stat, stat.totalDone + 1));
+				Assert.Equal("2" + res("HoursLeft"), Priv.Call(r, "calculateLeftTime", 1.0, 5836800u));
+				Assert.Equal("1" + res("HoursLeft"), Priv.Call(r, "calculateLeftTime", 1.0, 1024u * 4800));
+				Assert.Equal("1" + res("MinutesLeft"), Priv.Call(r, "calculateLeftTime", 2.0, 2048u * 90));
+				Assert.Equal("45" + res("SecondLeft"), Priv.Call(r, "calculateLeftTime", 1.0, 1024u * 45));
+				Assert.Null(Priv.Call(r, "calculateLeftTime", 0.0005, 1000u));
+			});
+		}
+
+		[Fact]
+		public void RestoreRefusedForSystemAndInstallDisk()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f, "DISK-0001", 1, "SRV-1003");
+				Behind.Protect(f, "DISK-0001", 2, "SRV-1001");
+				DS_MIRRORCONFIG[] configs = Priv.Get<DS_MIRRORCONFIG[]>(f, "configMirrors");
+				foreach (DS_MIRRORCONFIG c in configs) Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(c.diskKey));
+				Assert.True(Priv.Pump(() => Snaps(stand) == 2, 30));
+				foreach (string refusal in new[] { "RestoreSystemDisk", "CBRInstallRollBack" })
+				{
+					Behind.Select(f, Array.FindIndex(configs, c => c.diskKey.nPartitionNo == (refusal == "RestoreSystemDisk" ? 1 : 2)));
+					Priv.Click(f, "restoreButton_Click");
+					Pick(f, Priv.Get<ListView>(f, "backupsList"), 0);
+					Priv.Click(f, "restoreDiskButton_Click");
+					Assert.EndsWith("|" + GlobalCaller.g_config.getRescoureString(refusal), stand.Modal.All);
+				}
+				Assert.DoesNotContain("restore", stand.State("dsksfapi.state"));
+			}
+			});
+		}
+
+		[Fact]
+		public void RollbackRefusedOrCancelled()
+		{
+			Child.Run(() =>
+			{
+			using (Stand stand = new Stand())
+			{
+				ViewForm f = Behind.Open();
+				Behind.Protect(f);
+				ListView list = Backup(f, stand);
+				DSKEY_DISK disk = Priv.Get<DS_MIRRORCONFIG>(f, "m_currentCongif").diskKey;
+				// a backup starts between selection and restore: the service refuses the rollback
+				Pick(f, list, 0);
+				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(disk));
+				Priv.Click(f, "restoreDiskButton_Click");
+				string err = "";
+				GlobalCaller.g_apiCaller.formatErrMsg(0x6FFC0060, ref err);
+				Assert.EndsWith(GlobalCaller.g_config.getRescoureString("Warning") + "|" + err, stand.Modal.All);
+				Assert.False(Priv.Get<bool[]>(f, "restoreHashTable")[0]);
+				// the user stops a running rollback: confirmed, cancelled, never reported as restored
+				Assert.True(Priv.Pump(() => Snaps(stand) == 2, 30));
+				Priv.Click(f, "restoreButton_Click");
+				Pick(f, list, 0);
+				Priv.Click(f, "restoreDiskButton_Click");
+				Assert.True(Priv.Get<bool[]>(f, "restoreHashTable")[0]);
+				Priv.Click(f, "stopButton_Click");
+				Assert.Contains(GlobalCaller.g_config.getRescoureString("StopRollBackActivity"), stand.Modal.All);
+				Assert.False(Priv.Get<bool[]>(f, "restoreHashTable")[0]);
+				Priv.Pump(() => stand.Log.Contains("ExitWindowsEx"), 4);
+				Assert.DoesNotContain("ExitWindowsEx", stand.Log);
 			}
 			});
 		}
