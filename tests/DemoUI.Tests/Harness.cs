@@ -40,12 +40,17 @@ namespace DemoUI.Tests
 			info.RedirectStandardError = true;
 			info.WorkingDirectory = Stand.Bin;
 			info.EnvironmentVariables["DEMOUI_TEST_CHILD"] = "1";
+			// a home of its own with a Desktop, where Mono's file dialogs open and keep their settings
+			string home = Path.Combine(Path.GetTempPath(), "demoui-tests-home-" + Process.GetCurrentProcess().Id);
+			Directory.CreateDirectory(Path.Combine(home, "Desktop"));
+			info.EnvironmentVariables["HOME"] = home;
 			Process p = Process.Start(info);
 			System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
-			string output = p.StandardOutput.ReadToEnd();
+			System.Threading.Tasks.Task<string> output = p.StandardOutput.ReadToEndAsync();
 			bool ended = p.WaitForExit(180000);
 			if (!ended) p.Kill();
-			Assert.True(ended && p.ExitCode == 0, name + (ended ? " failed" : " timed out") + ":\n" + output + err.Result);
+			p.WaitForExit();
+			Assert.True(ended && p.ExitCode == 0, name + (ended ? " failed" : " timed out") + ":\n" + output.Result + err.Result);
 		}
 
 		static int Main(string[] args)
