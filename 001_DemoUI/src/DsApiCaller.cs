@@ -188,15 +188,22 @@ namespace DemoUI
 			lock (handleLock) { return check(DsApiWrapper.dsGetMirConfigList(handle, ref param, ref list)); }
 		}
 
+		private delegate int FreeList(ref IntPtr list, int freeContentOnly);
+
 		// the free functions take a pointer to the list pointer: the list is copied to unmanaged memory
-		public int freeMirConfigList(DS_MIRCONFIGLIST list, int freeContentOnly)
+		private static int freeList(object list, FreeList free, int freeContentOnly)
 		{
 			IntPtr pList = Marshal.AllocHGlobal(Marshal.SizeOf(list));
 			Marshal.StructureToPtr(list, pList, false);
 			IntPtr p = pList;
-			int ret = DsApiWrapper.dsFreeMirConfigList(ref p, freeContentOnly);
+			int ret = free(ref p, freeContentOnly);
 			Marshal.FreeHGlobal(pList);
 			return ret;
+		}
+
+		public int freeMirConfigList(DS_MIRCONFIGLIST list, int freeContentOnly)
+		{
+			return freeList(list, DsApiWrapper.dsFreeMirConfigList, freeContentOnly);
 		}
 
 		public int getDiskInfo(DS_ENUM_DISKSFILTER filter, IntPtr diskKeyPtr, int mask, int forceRefresh, ref DS_DISKLIST list)
@@ -211,12 +218,7 @@ namespace DemoUI
 
 		public int freeDiskList(DS_DISKLIST list, int freeContentOnly)
 		{
-			IntPtr pList = Marshal.AllocHGlobal(Marshal.SizeOf(list));
-			Marshal.StructureToPtr(list, pList, false);
-			IntPtr p = pList;
-			int ret = DsApiWrapper.dsFreeDiskList(ref p, freeContentOnly);
-			Marshal.FreeHGlobal(pList);
-			return ret;
+			return freeList(list, DsApiWrapper.dsFreeDiskList, freeContentOnly);
 		}
 
 		public int getMirrorStat(DSKEY_DISK diskKey, ref DS_MIRRORSTAT stat)
@@ -266,12 +268,7 @@ namespace DemoUI
 
 		public int freeSnapshotList(DS_SNAPSHOTLIST list, int freeContentOnly)
 		{
-			IntPtr pList = Marshal.AllocHGlobal(Marshal.SizeOf(list));
-			Marshal.StructureToPtr(list, pList, false);
-			IntPtr p = pList;
-			int ret = DsApiWrapper.dsFreeSnapshotList(ref p, freeContentOnly);
-			Marshal.FreeHGlobal(pList);
-			return ret;
+			return freeList(list, DsApiWrapper.dsFreeSnapshotList, freeContentOnly);
 		}
 
 		public int mountSnapshot(ref DSKEY_SNAPSHOT snapshotKey)
