@@ -400,6 +400,7 @@ namespace DemoUI
 			else
 			{
 				selectedTarget = originalPrimaryDisk;
+				policyName = originalPrimaryDisk.diskName;
 				iTarget = 1;
 			}
 			string msg = GlobalCaller.g_config.getRescoureString("RestoreDlgLabel1PXE");

@@ -204,14 +204,21 @@ namespace DemoUI
 			}
 			int now = Math.Max(getCurrentTime(), initSyncTime);
 			TM tm = (TM)Marshal.PtrToStructure(DsApiWrapper.localtime(ref now), typeof(TM));
-			int next = now - (tm.tm_hour * 3600 + tm.tm_min * 60 + tm.tm_sec) + schedule.startTime;
+			// Worked out in local time, so that a daylight-saving change before then is kept.
 			if (schedule.dayOfWeek >= 0)
 			{
-				next += ((schedule.dayOfWeek - tm.tm_wday + 7) % 7) * 86400;
+				tm.tm_mday += (schedule.dayOfWeek - tm.tm_wday + 7) % 7;
 			}
+			tm.tm_hour = 0;
+			tm.tm_min = 0;
+			tm.tm_sec = schedule.startTime;
+			tm.tm_isdst = -1;
+			TM first = tm;
+			int next = DsApiWrapper.mktime(ref first);
 			if (next <= now)
 			{
-				next += schedule.periodDays * 86400;
+				tm.tm_mday += schedule.periodDays;
+				next = DsApiWrapper.mktime(ref tm);
 			}
 			return next;
 		}

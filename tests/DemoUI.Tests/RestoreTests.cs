@@ -110,6 +110,8 @@ namespace DemoUI.Tests
 				Assert.Equal(GlobalCaller.g_config.getRescoureString("RestoreButton"), status);
 				Assert.Contains("ExitWindowsEx", stand.Log);
 				Assert.Contains(GlobalCaller.g_config.getRescoureString("RestoreDlgLabel1PXE").Substring(0, 10), stand.Modal.All);
+				// the original disk was kept: the success message names it
+				Assert.Contains(string.Format(GlobalCaller.g_config.getRescoureString("RestorePXESuccessful"), "System partition", "").Split('\\')[0], stand.Modal.All);
 			}
 			});
 		}
