@@ -190,9 +190,10 @@ namespace DemoUI
             }
             catch (Exception ex)
             {
-                // Any exception, including a failed host lookup, only shows a warning, and the
-                // method then returns 0.
+                // Any exception, including a failed host lookup, shows a warning, and the method
+                // then returns -1, a failure.
                 MessageBox.Show (ex.Message, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                vResult = -1;
             }
             return vResult;
         }

@@ -24,6 +24,7 @@ namespace DemoUI
         private byte m_lastSequenceNr;
         private byte[] m_commandArray;
         private byte[] m_resultArray;
+        private IAsyncResult m_pendingReceive;
 
         public int TimeOut
         {
@@ -99,7 +100,10 @@ namespace DemoUI
                 m_commandArray[6] = m_lastSequenceNr++;
                 SetCheckSum(m_commandArray);
                 m_socket.SendTo(m_commandArray, new IPEndPoint(IPAddress.Parse(address), 0));
-                m_socket.BeginReceive(m_resultArray, 0, m_resultArray.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), null);
+                // A receive left pending by an earlier timeout serves this request, so that no two
+                // receives share the reply buffer and the event.
+                if (m_pendingReceive == null || m_pendingReceive.IsCompleted)
+                    m_pendingReceive = m_socket.BeginReceive(m_resultArray, 0, m_resultArray.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), null);
 
                 if (m_receiveEvent.WaitOne(new TimeSpan(0, 0, 0, 0, m_iTimeOut), false))
                 {
@@ -138,7 +142,14 @@ namespace DemoUI
                 {
                 }
 
-                m_receiveEvent.Set();
+                try
+                {
+                    m_receiveEvent.Set();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // Close ran after the open check above.
+                }
             }
         }
 

@@ -259,8 +259,9 @@ namespace DemoUI
                 int vResult = GlobalCaller.g_apiCaller.getServerlist (ref vServerList);
                 if (vResult != 0)
                 {
-                    String vErrMsg = "";
-                    GlobalCaller.g_apiCaller.formatErrMsg(vResult, ref vErrMsg);
+                    String vErrMsg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(vResult);
+                    MessageBox.Show(this, vErrMsg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
                 }
                 // With count 0 a warning is shown; the loop below then has nothing to match, and
                 // the dialog ends up closed.
@@ -281,7 +282,7 @@ namespace DemoUI
                         int rpResult = 0;
                         if (!getIPModeFlag(ref flag))
                         {
-                            // When the flag lookup fails, the dialog stays open and no message is
+                            // When the flag lookup fails, the dialog stays open after the error is
                             // shown.
                             return;
                         }
@@ -347,6 +348,7 @@ namespace DemoUI
             if (result != 0)
             {
                 String vErrMsg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(result);
+                MessageBox.Show(this, vErrMsg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
             return true;
@@ -362,12 +364,14 @@ namespace DemoUI
             int count = serverList.count;
             ISServerInfo[] retval = new ISServerInfo[count];
             IntPtr ptr = System.Runtime.InteropServices.Marshal. AllocHGlobal (serverList.serverEntries.Length);
+            IntPtr buffer = ptr;
             System.Runtime.InteropServices.Marshal.Copy (serverList.serverEntries, 0, ptr, serverList.serverEntries.Length);
             for (int i = 0; i < count; ++i)
             {
                 retval[i] = (ISServerInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, typeof(ISServerInfo));
                 ptr = new IntPtr(ptr.ToInt64() + System.Runtime.InteropServices.Marshal.SizeOf(retval[i]));
             }
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer);
             return retval;
         }
 

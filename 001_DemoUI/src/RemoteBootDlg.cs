@@ -435,6 +435,7 @@ namespace DemoUI
 				{
 					System.Threading.Thread.Sleep(2000);
 					GlobalCaller.g_apiCaller.getMirrorStat(remoteBootDiskKey,ref mirrorStatus);
+					t2 = System.Environment.TickCount;
 				}
 				else
 				{

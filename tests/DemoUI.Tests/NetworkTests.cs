@@ -21,6 +21,11 @@ namespace DemoUI.Tests
 			{
 			using (Stand stand = new Stand())
 			{
+				// opened and closed before any request is sent: the socket closes
+				LanranixScan scan = new LanranixScan();
+				scan.Open();
+				scan.Close();
+				Assert.False(Priv.Get<bool>(scan, "m_isValid"));
 				// no appliance answers: the registered server stays, and start-up goes on
 				ViewForm f = Behind.Open();
 				Assert.False(Priv.Get<bool>(f, "isNoConnect"));
@@ -172,6 +177,10 @@ namespace DemoUI.Tests
 				}
 				Assert.Equal(long.MaxValue, ping.PingHost("not-an-address"));
 				Assert.Equal(long.MaxValue, ping.PingHost("192.0.2.99"));    // TEST-NET: nobody answers
+				// the receive left pending by that timeout takes this request's own copy, and nothing else
+				Assert.Equal(long.MinValue, ping.PingHost("127.0.0.1"));
+				Thread.Sleep(200);
+				Assert.Equal(8, Priv.Get<byte[]>(ping, "m_resultArray")[20]);
 				ping.Close();
 			});
 		}

@@ -75,13 +75,19 @@ namespace GalveBex
 		}
 
 		/// <summary>
-		/// Returns the live list, not a copy. Open creates it only in blocking mode, it keeps
-		/// growing while the receive stays armed after DiscoverLanranixBox returns, and Close empties
-		/// it, so read it before closing.
+		/// Returns a copy of the list, taken under its lock, since the list keeps growing while the
+		/// receive stays armed after DiscoverLanranixBox returns. Open creates it only in blocking
+		/// mode, and Close empties it, so read it before closing.
 		/// </summary>
 		public ArrayList ServerList
 		{
-			get { return this.m_packetList; }
+			get
+			{
+				if(m_packetList == null)
+					return null;
+				lock(m_packetList.SyncRoot)
+					return (ArrayList)m_packetList.Clone();
+			}
 		}
 
 		public bool NetworkAvailable
@@ -147,7 +153,9 @@ namespace GalveBex
 				m_scanEvent.Close();
 				m_packetList.Clear();
 			}
-			m_udpSocket.Shutdown(SocketShutdown.Both);
+			// Shutdown throws on a socket that never connected, so it runs only on one that did.
+			if(m_udpSocket.Connected)
+				m_udpSocket.Shutdown(SocketShutdown.Both);
 			m_udpSocket.Close();
 			// A receive callback that runs after this point returns without touching the socket or
 			// re-arming.
@@ -271,7 +279,8 @@ namespace GalveBex
 			if(packet.isValidSvrResponse == true)
 			{
 				if(m_isBlocking == true)
-					m_packetList.Add(packet);
+					lock(m_packetList.SyncRoot)
+						m_packetList.Add(packet);
 				else
 					LanranixBoxPacketArrival(this, packet);
 			}

@@ -155,7 +155,7 @@ namespace DemoUI
 
         //DS_INT dsFreeMirrorStat(DSHANDLE handle, DSKEY_DISK diskKey, PPDS_MIRRORSTAT ppStat);
         [DllImport("dsksfapi.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
-        public static extern int dsFreeMirrorStat(ref IntPtr MirrorState, int freeContentOnly);
+        public static extern int dsFreeMirrorStat(IntPtr handle, DsApiStructure.DSKEY_DISK diskKey, ref IntPtr MirrorState);
 
         //DS_INT dsFreeSystemInfo(IN OUT PPDS_SYSTEMINFO pSysInfo, DS_INT freeContentOnly);
         [DllImport("dsksfapi.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
@@ -331,8 +331,12 @@ namespace DemoUI
         [DllImport("Kernel32.dll", SetLastError = true)]
         public static extern int GetModuleFileName(IntPtr hModule, IntPtr filePath, int size);
 
-        [DllImport("Kernel32.dll", SetLastError = true)]
-        public static extern UInt32 GetLastError();
+        // The error saved by the last import declared with SetLastError, which the runtime keeps
+        // from being overwritten between calls.
+        public static UInt32 GetLastError()
+        {
+            return (UInt32)Marshal.GetLastWin32Error();
+        }
 
         [DllImport("Kernel32.dll", SetLastError = true)]
         public static extern int GetFileSize(IntPtr hFile, out int lpFileSizeHigh);
@@ -342,7 +346,7 @@ namespace DemoUI
         #endregion
 
         #region MSVCRT.DLL
-        [DllImport("msvcrt.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("msvcrt.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern int mktime(ref DsApiStructure.TM localTime);
         #endregion
 
@@ -352,7 +356,7 @@ namespace DemoUI
         #endregion
 
         #region MSVCRT.DLL
-        [DllImport("msvcrt.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("msvcrt.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr localtime(ref int localTime);
         #endregion
 
@@ -388,11 +392,11 @@ namespace DemoUI
             {
                 //Read the registry to confirm whether hte App has been installed.
                 RegistryKey software = Registry.LocalMachine;
-                RegistryKey softwareFS = software.OpenSubKey("SOFTWARE");
-                RegistryKey FSIMA = softwareFS.OpenSubKey("ZenteTix");
-                RegistryKey IMACuVer = FSIMA.OpenSubKey("IMA");
-                RegistryKey CuVer = IMACuVer.OpenSubKey("CurrentVersion");
-                IMAPath = CuVer.GetValue("Path").ToString();
+                using (RegistryKey softwareFS = software.OpenSubKey("SOFTWARE"))
+                using (RegistryKey FSIMA = softwareFS.OpenSubKey("ZenteTix"))
+                using (RegistryKey IMACuVer = FSIMA.OpenSubKey("IMA"))
+                using (RegistryKey CuVer = IMACuVer.OpenSubKey("CurrentVersion"))
+                    IMAPath = CuVer.GetValue("Path").ToString();
                 IMAPath += "\\ISCMLib.dll";
 
                 int flag = setIMAPath(IMAPath);
