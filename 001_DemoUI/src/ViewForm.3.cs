@@ -80,6 +80,7 @@ namespace DemoUI
                 //Handle Error, error code is iReturn
                 string errorMessage = "";
                 GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref errorMessage);
+                MessageBox.Show(this, errorMessage, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             configMirrors = getMirrorConfigs(configList);
@@ -166,11 +167,13 @@ namespace DemoUI
                     diskName = GlobalCaller.g_config.getRescoureString("Offline") + "(" + diskKey + ")";
                     string offlineMessage = "";
                     GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref offlineMessage);
+                    Marshal.FreeHGlobal(pInfoAPI);
                     break;
                 default:
                     //Handle Error
                     string errorMessage = "";
                     GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref errorMessage);
+                    Marshal.FreeHGlobal(pInfoAPI);
                     break;
             }
         }
@@ -197,6 +200,8 @@ namespace DemoUI
                 {
                     switchButtonEnable(false);
                     statusTimer.Stop();
+                    Marshal.FreeHGlobal(pInfoAPI);
+                    Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
                     break; ;
                 }
                 int iReturn = GlobalCaller.g_apiCaller.getDiskInfo(DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY,
@@ -212,7 +217,7 @@ namespace DemoUI
                             protectedDiskCombo.Items.Add(disk.diskName);
                             //Get the restore information from configMirrors array.
                             DsApiStructure.DS_MIRRORCONFIG currentConfig = new DsApiStructure.DS_MIRRORCONFIG();
-                            currentConfig = configMirrors[protectedDiskCombo.Items.IndexOf(disk.diskName)];
+                            currentConfig = configMirrors[itemIndex];
                             DsApiStructure.DS_MIRRORSTAT initCurrentState = new DsApiStructure.DS_MIRRORSTAT();
                             int callAPIResult = GlobalCaller.g_apiCaller.getMirrorStat(currentConfig.diskKey, ref initCurrentState);
                             if (0 != callAPIResult)
@@ -220,6 +225,7 @@ namespace DemoUI
                                 //Handle error code callAPIResult;
                                 string errorMessage = "";
                                 GlobalCaller.g_apiCaller.formatErrMsg(callAPIResult, ref errorMessage);
+                                MessageBox.Show(this, errorMessage, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
 
                             if (initCurrentState.state == DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING)
@@ -260,6 +266,9 @@ namespace DemoUI
                             //Handle Error
                             string errorMessage = "";
                             GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref errorMessage);
+                            MessageBox.Show(this, errorMessage, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            nServerSize++;
+                            Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
                          }
                         else
                         {
@@ -282,18 +291,22 @@ namespace DemoUI
                                 restoreHashTable[itemIndex] = false;
                             }
                             itemIndex++;
+                            nServerSize++;
                         }
                         catch(Exception e)
                         {
                             e.ToString();
                         }
+                        Marshal.FreeHGlobal(pInfoAPI);
+                        Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
                         break;
                     default:
                         //Handle Error
                         statusTimer.Stop();
                         string diskErrorMessage = "";
                         GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref diskErrorMessage);
-                        break;
+                        MessageBox.Show(this, diskErrorMessage, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        goto case 0x6FFC0010;
                 }
                 
             }
@@ -314,6 +327,10 @@ namespace DemoUI
         private DsApiStructure.DS_DISK getMirrorServerName(DsApiStructure.DS_DISKLIST list)
         {
             IntPtr pInfoAPI = list.list;
+            if (list.nCount == 0)
+            {
+                return new DsApiStructure.DS_DISK();
+            }
             DsApiStructure.DS_DISK mirrorDiskInfo = (DsApiStructure.DS_DISK)Marshal.PtrToStructure(pInfoAPI, typeof(DsApiStructure.DS_DISK));
             return mirrorDiskInfo;
         }
@@ -413,7 +430,7 @@ namespace DemoUI
             }
             else
             {
-                string diskSizeInGB_str = diskSizeInGB.ToString();
+                string diskSizeInGB_str = diskSizeInGB.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 String[] sizes = diskSizeInGB_str.Split(new char[] { '.' }, 2);
                 if (sizes.Length == 1)
                 {

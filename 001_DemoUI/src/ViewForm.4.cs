@@ -245,6 +245,7 @@ private void updateStautsView(DemoUI.DsApiStructure.DS_MIRRORSTAT mirrorState, D
                             }
                             catch (Exception ex)
                             {
+                                MessageBox.Show(ex.Message, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
 
                             this.progressBar.Value = 100;
@@ -471,6 +472,7 @@ private bool hasMountSnapshotForRestore()
 			{
 				string msg							= "";
 				GlobalCaller.g_apiCaller.formatErrMsg(ret, ref msg);
+				MessageBox.Show(this, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
 			}
 			IntPtr ptr								= list.list;
@@ -517,6 +519,7 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 				{
 					switchButtonEnable(false);
 					statusTimer.Stop();
+					this.enableProgress.Close();
 					return;
 				}
 				if(index < protectedDiskCombo.Items.Count)
@@ -534,6 +537,8 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 			    {
 				    string msg                       = "";
 				    GlobalCaller.g_apiCaller.formatErrMsg(ret, ref msg);
+				    MessageBox.Show(this.enableProgress, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				    this.enableProgress.Close();
 				    return;
 			    }
 			    IntPtr ptr = list.list;
@@ -556,6 +561,9 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 					   {
 						 string msgUn     = "";
 						 GlobalCaller.g_apiCaller.formatErrMsg(ret, ref msgUn);
+						 MessageBox.Show(this.enableProgress, msgUn, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						 freeSnapshotList(list);
+						 this.enableProgress.Close();
 						 return;
 					   }
 				    }

@@ -204,11 +204,6 @@ namespace DemoUI
 						{
 							deleteAllMountedSanpshot(mountCount);
 						}
-						else
-						{
-							closeProgress.Close();
-							return;
-						}
 				
 					}
 					freeSnapshotList(m_snapshotList);

@@ -27,6 +27,14 @@ namespace DemoUI.Tests
 				Assert.NotEqual("", Behind.Text(f, "nextBackupLabel"));
 				Assert.Contains(System.Net.Dns.GetHostName(), File.ReadAllText(Path.Combine(Stand.Bin, "ExpressInfo.xml")));
 				Assert.Equal(2000, Priv.Get<Timer>(f, "statusTimer").Interval);
+				// the backup disk gone from the server, then the service stopped: the refresh tells why
+				Priv.Get<Timer>(f, "statusTimer").Stop();
+				Environment.SetEnvironmentVariable("DEMOUI_MACHINE", stand.Machine("serverdisk backup-server SRV-1002|# gone"));
+				Priv.Call(f, "setupMainForm");
+				Assert.EndsWith("|The disk was not found.", stand.Modal.All);
+				File.WriteAllText(Path.Combine(stand.Dir, "dsksfapi.state"), stand.State("dsksfapi.state").Replace("running 1", "running 0"));
+				Priv.Call(f, "setupMainForm");
+				Assert.EndsWith("|The disk protection service is not running.", stand.Modal.All);
 			}
 			});
 		}

@@ -179,14 +179,27 @@ namespace DemoUI.Tests
 			{
 				ViewForm f = Behind.Open();
 				Behind.Protect(f);
+				Behind.Protect(f, "DISK-0001", 2, "SRV-1001");
 				Backup(f, stand);
 				DSKEY_SNAPSHOT key = Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey;
 				Assert.Equal(0, GlobalCaller.g_apiCaller.mountSnapshot(ref key));
+				// the second policy ends elsewhere: closing the views says so and the window still closes
+				Assert.Equal(0, GlobalCaller.g_apiCaller.disableDisk(Priv.Get<DS_MIRRORCONFIG[]>(f, "configMirrors")[1].diskKey));
 				stand.Modal.Answer = m => m is EnableProgressBar;
 				Priv.Click(f, "exitMenuItem_Click");
 				Assert.Contains(GlobalCaller.g_config.getRescoureString("CloseMessage"), stand.Modal.All);
+				Assert.EndsWith("|The disk was not found.", stand.Modal.All);
 				Assert.EndsWith(" 0", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
 				Assert.True(f.IsDisposed);
+				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
+				// answered No: the view stays open, the connection is still let go
+				f = Behind.Open();
+				Priv.Click(f, "restoreButton_Click");
+				key = Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey;
+				Assert.Equal(0, GlobalCaller.g_apiCaller.mountSnapshot(ref key));
+				stand.Modal.Answer = m => Modal.Press(m, "No");
+				Priv.Click(f, "exitMenuItem_Click");
+				Assert.EndsWith(" 1", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
 				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
 			}
 			});
