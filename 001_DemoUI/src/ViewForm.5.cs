@@ -116,7 +116,8 @@ namespace DemoUI
                         if (ret != 0)
                         {
                             GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
-                            return;
+                            MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
+                                MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         }
                         else
                         {
@@ -190,6 +191,8 @@ namespace DemoUI
                     {
                         errMsg = "";
                         GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
+                        MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
+                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
                     this.configMirrors = getMirrorConfigs(list);
@@ -404,8 +407,11 @@ namespace DemoUI
 
             if (!isSucc)
             {
-                MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
-                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                this.Invoke((MethodInvoker)delegate
+                {
+                    MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
+                        MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                });
                 return;
             }
 
@@ -426,6 +432,7 @@ namespace DemoUI
 
                 ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(disks[i]));
             }
+            GlobalCaller.g_apiCaller.freeDiskList(list, 1);
 
             if (isnoDrive && !isMountDrive)
             {
@@ -433,13 +440,21 @@ namespace DemoUI
                 if (ret != 0)
                 {
                     GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
+                    this.Invoke((MethodInvoker)delegate
+                    {
+                        MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
+                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    });
                     return;
                 }
 
-                MessageBox.Show(this, GlobalCaller.g_config.getRescoureString("ViewBackForEISA"),
-                    GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK,
-                    MessageBoxIcon.Warning);
-                this.updateRestoreView();
+                this.Invoke((MethodInvoker)delegate
+                {
+                    MessageBox.Show(this, GlobalCaller.g_config.getRescoureString("ViewBackForEISA"),
+                        GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK,
+                        MessageBoxIcon.Warning);
+                    this.updateRestoreView();
+                });
             }
         }
 
@@ -501,6 +516,9 @@ namespace DemoUI
                 {
                     string errMsg = "";
                     GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
+                    MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
+                        MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return false;
                 }
 
                 if (conList.nCount > 0)
@@ -517,6 +535,7 @@ namespace DemoUI
                     }
 
                     dlg.ShowDialog();
+                    dlg.Dispose();
 
                     return dlg.ClickOK;
                 }
@@ -636,6 +655,8 @@ namespace DemoUI
                                         GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
                                         MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
                                             MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                        this.scheduleButton.Enabled = true;
+                                        this.statusButton.Enabled = true;
                                         return;
                                     }
 
@@ -658,6 +679,8 @@ namespace DemoUI
                                     GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
                                     MessageBox.Show(this, errMsg, GlobalCaller.g_config.getRescoureString("Warning"),
                                         MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                    this.scheduleButton.Enabled = true;
+                                    this.statusButton.Enabled = true;
                                     return;
                                 }
 

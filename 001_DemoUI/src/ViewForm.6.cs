@@ -37,7 +37,7 @@ namespace DemoUI
 					{
 						string retMsg = "";
 						GlobalCaller.g_apiCaller.formatErrMsg(ret, ref retMsg);
-						return;
+						continue;
 					}
 
 					// check the restore is failed
@@ -419,6 +419,8 @@ namespace DemoUI
 					initBar.Close();
 					string strMessage = "";
 					GlobalCaller.g_apiCaller.formatErrMsg(ret, ref strMessage);
+					MessageBox.Show(this, strMessage
+						, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 				bool needCreatePXEXml = false;
 				if (firstLaunch)
@@ -435,6 +437,7 @@ namespace DemoUI
 							needCreatePXEXml = true;
 						}
 					}	
+					activeServerDiskDialog.Dispose();
 
 					try
 					{
@@ -476,7 +479,9 @@ namespace DemoUI
 					if (ret != 0)
 					{
 						string strMessage = "";
-						GlobalCaller.g_apiCaller.formatErrMsg(ret, ref strMessage);					
+						GlobalCaller.g_apiCaller.formatErrMsg(ret, ref strMessage);
+						MessageBox.Show(this, strMessage
+							, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					}
 					m_currentLatestSysc = mirrorstat.lastScheduledSync;
 
@@ -726,6 +731,9 @@ namespace DemoUI
 							if (ret != 0)
 							{
 								GlobalCaller.g_apiCaller.formatErrMsg(ret, ref strMessage);
+								MessageBox.Show(this, strMessage
+									, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								return;
 							}
 						}
 					}

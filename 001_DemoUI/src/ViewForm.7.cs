@@ -81,6 +81,11 @@ namespace DemoUI
 					{
 						DSKEY_DISK mirrorDisk = new DSKEY_DISK();;
 						updateRemoteBootInfo(ref mirrorDisk);
+						if (systemPolicyVID == 0 || systemPolicyServerName == null)
+						{
+							MessageBox.Show(this, GlobalCaller.g_config.getRescoureString("BackupUnavailable"), GlobalCaller.g_config.getRescoureString("PXEDlgTitle"), MessageBoxButtons.OK);
+							return;
+						}
 
 						RemoteBootDlg PXEDlg = new RemoteBootDlg();
 
@@ -190,17 +195,18 @@ namespace DemoUI
 							}
 							ret = GlobalCaller.g_apiCaller.setServerIPbyName(server.trueName, iscsiIP);
 
-							TiSCSIExtendedSetting eSetting = new TiSCSIExtendedSetting();
-							GlobalCaller.g_apiCaller.getiSCSIExtendedSetting(iscsiIP, ref eSetting);
-							eSetting.rPortalAddress = iscsiIP;
-							GlobalCaller.g_apiCaller.setiSCSIExtendedSetting(iscsiIP, ref eSetting);
-
 							if (ret == 0)
 							{
+								TiSCSIExtendedSetting eSetting = new TiSCSIExtendedSetting();
+								GlobalCaller.g_apiCaller.getiSCSIExtendedSetting(iscsiIP, ref eSetting);
+								eSetting.rPortalAddress = iscsiIP;
+								GlobalCaller.g_apiCaller.setiSCSIExtendedSetting(iscsiIP, ref eSetting);
+
 								changedCount++;
 								break;
 							}
 							string msg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
+							MessageBox.Show(this, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						}
 					}
 				}
@@ -211,6 +217,7 @@ namespace DemoUI
 				if(ret != 0)
 				{
 					string msg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
+					MessageBox.Show(this, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
 		}
@@ -221,11 +228,13 @@ namespace DemoUI
 			ISServerInfo[] arrEventInfo = new ISServerInfo[serverCount];
 			IntPtr ptrInfo = Marshal.AllocHGlobal(serverList.serverEntries.Length);
 			Marshal.Copy(serverList.serverEntries, 0, ptrInfo, serverList.serverEntries.Length);	
+			IntPtr ptrStart = ptrInfo;
 			for(int i = 0; i < serverCount; ++i)
 			{
 				arrEventInfo[i] = (ISServerInfo)Marshal.PtrToStructure(ptrInfo, typeof(ISServerInfo));		
 				ptrInfo = new IntPtr(ptrInfo.ToInt64() + Marshal.SizeOf(arrEventInfo[i]));	
 			}
+			Marshal.FreeHGlobal(ptrStart);
 
 			return arrEventInfo;
 
@@ -237,6 +246,7 @@ namespace DemoUI
 			enableProgress.setProgressBarValue(0, 100);
 			enableProgress.ProgressCategory = 2;
 			enableProgress.ShowDialog();
+			enableProgress.Dispose();
 		}
 
 		private void repairConnectionMenu_Click(object sender, System.EventArgs e)
@@ -395,6 +405,7 @@ namespace DemoUI
 				}
 				else
 				{
+					Marshal.FreeHGlobal(ptrConfig);
 					systemPolicyServerName = null;
 					systemPolicyVID = 0;
 				}
@@ -429,6 +440,7 @@ namespace DemoUI
 			enableProgress.disabelPxePro = new DisablePxePro();
 			enableProgress.disabelPxePro.remoteBootDiskey = getRemoteBootDiskKey();
 			enableProgress.ShowDialog();
+			enableProgress.Dispose();
 			return enableProgress.ProgressFinish;
 		}
 		private void remoteBootMenu_Click(object sender, System.EventArgs e)
