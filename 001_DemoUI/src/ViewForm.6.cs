@@ -479,7 +479,7 @@ namespace DemoUI
 					if (ret != 0)
 					{
 						string strMessage = "";
-						GlobalCaller.g_apiCaller.formatErrMsg(ret, ref strMessage);
+						GlobalCaller.g_apiCaller.formatErrMsg(ret, ref strMessage);					
 						MessageBox.Show(this, strMessage
 							, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					}
