@@ -118,6 +118,7 @@ namespace DemoUI
 				if (ret != 0)
 				{
 					msg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
+					MessageBox.Show(this, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return;
 				}
 				ISServerInfo[] apiIsServerList = ByteToStructure(apiServerList);
