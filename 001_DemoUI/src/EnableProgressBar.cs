@@ -4,8 +4,8 @@
  * caller sets ProgressCategory, plus any data or handler the job needs, before showing the form,
  * because Load reads them to start a worker thread and a second thread that repaints the form once
  * a second. A job reports through setProgress and ends by invoking the finished delegate, whose
- * built-in handler finish shows a message and closes the form. Closing stops the repaint thread,
- * and the caller then reads ProgressFinish.
+ * built-in handler finish shows a message and closes the form; both do their work on the form's
+ * thread. Closing stops the repaint thread, and the caller then reads ProgressFinish.
  */
 using System;
 using System.Drawing;
@@ -156,6 +156,10 @@ namespace DemoUI
                 {
                     components.Dispose();
                 }
+                if (m_filterEvent != null)
+                {
+                    m_filterEvent.Close();
+                }
             }
             base.Dispose( disposing );
         }
@@ -246,7 +250,13 @@ namespace DemoUI
 		{
             // percent must lie between the bar's Minimum and Maximum, 0 to 100 unless
             // setProgressBarValue changed them, or ProgressBar throws ArgumentOutOfRangeException;
-            // the jobs here use 50 and 80.
+            // the jobs here use 50 and 80. A job thread hands the change to the form's thread,
+            // asked of the label since Mono's Form does not record the thread that made it.
+            if (this.actionName.InvokeRequired)
+            {
+                this.actionName.Invoke(new Action<string, int>(this.setProgress), new object[] { action, percent });
+                return;
+            }
             this.actionName.Text = action;
             this.progressBar.Value = percent;
 		}
@@ -351,7 +361,7 @@ namespace DemoUI
                 if (res != 0)
                 {
                     GlobalCaller.g_apiCaller.formatErrMsg(res, ref strError);
-                    MessageBox.Show(this, strError, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    this.actionName.Invoke(new MethodInvoker(delegate { MessageBox.Show(this, strError, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning); }));
 
                 }
 
@@ -362,18 +372,13 @@ namespace DemoUI
             this.setProgress(action, 80);
             // progressSuccess depends on this client call alone.
             res = GlobalCaller.g_apiCaller.disablePXEBoot();
-            if (res != 0)
-            {
-                GlobalCaller.g_apiCaller.formatErrMsg(res, ref strError);
-                MessageBox.Show(this, strError, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            }
-            else
+            if (res == 0)
             {
                 this.progressSuccess = true;
             }
 
-            // Reports the client result with isDiskSafeAPI true; for a nonzero res, finish then
-            // formats and shows the same code through formatErrMsg.
+            // Reports the client result with isDiskSafeAPI true; for a nonzero res, finish
+            // formats and shows the code through formatErrMsg.
             this.m_processfinished(res, progressSuccess, true);
 
 
@@ -385,9 +390,11 @@ namespace DemoUI
         {
             // WaitOne with a zero timeout only polls, so the loop repaints once a second and exits
             // within about a second after Closing sets m_filterEvent.
+            // The repaint is posted, not sent, so this thread never waits on the form's thread
+            // while Closing waits on it.
             while (!this.m_filterEvent.WaitOne(0, true))
             {
-                this.Update();
+                this.BeginInvoke(new MethodInvoker(this.Update));
                 Thread.Sleep(1000);
             }
         }
@@ -399,6 +406,12 @@ namespace DemoUI
         /// </summary>
         private void finish(int result, bool isScucess, bool isDiskSafeAPI)
         {
+            // The jobs call this on their own thread; the messages and Close run on the form's.
+            if (this.actionName.InvokeRequired)
+            {
+                this.actionName.Invoke(new FinishedProcess(this.finish), new object[] { result, isScucess, isDiskSafeAPI });
+                return;
+            }
             string strError = "";
 
             // -1 stands for a failed repair and shows a fixed text; any other nonzero code becomes
@@ -458,7 +471,7 @@ namespace DemoUI
             // isDiskSafeAPI flag has no effect.
             if (res != 0)
             {
-                this.progressBar.Value = 80;
+                this.setProgress(GlobalCaller.g_config.getRescoureString("RepairConnection1"), 80);
                 this.m_processfinished(-1, progressSuccess,false);
             }          
 		    else

@@ -282,16 +282,19 @@ namespace DemoUI
 			Marshal.StructureToPtr( primaryDiskKey, diskKeyPtr, false);
 			DS_DISKLIST diskist = new DS_DISKLIST();
 			int iRet = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLERSTS, diskKeyPtr, 0,0,  ref diskist);
+			Marshal.FreeHGlobal( diskKeyPtr);
 			DS_DISK[] disksInfo = new DS_DISK[ diskist.nCount];
 
 			IntPtr diskInfoPtr;
 			string sErrMsg;
-			// On a nonzero status the error text is formatted and the array entries keep their
-			// default values.
+			// On a nonzero status the error text is formatted and shown, and the array entries keep
+			// their default values.
 			if( iRet != 0 )
 			{	
 				sErrMsg="";
 				GlobalCaller.g_apiCaller.formatErrMsg( iRet, ref sErrMsg);
+				MessageBox.Show(this, sErrMsg, GlobalCaller.g_config.getRescoureString("Warning"), 
+					MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 			else
 			{
@@ -354,7 +357,7 @@ namespace DemoUI
 			}
 			else
 			{
-				String temp = total.ToString();
+				String temp = total.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				String[] capacity;
 				char[] separator={'.'}; 
 				capacity=temp.Split(separator,2);
@@ -417,9 +420,11 @@ namespace DemoUI
 			st = GlobalCaller.g_apiCaller.rollbackToSnapshot( rollbackSnapshot.snapshotKey);
 			if( st == 0) //rollback to snapshot successful
 			{
-				// The restore is only started after the rollback reports completion.
-				checkRestoreFinished();
-				st = GlobalCaller.g_apiCaller.restorePrimary(primaryDiskKey, iTarget, selectedTarget.diskKey);
+				// The restore is only started after the rollback reports completion; a failed
+				// rollback is shown below instead.
+				st = checkRestoreFinished();
+				if( st == 0)
+					st = GlobalCaller.g_apiCaller.restorePrimary(primaryDiskKey, iTarget, selectedTarget.diskKey);
 				if( st != 0)
 				{
 					GlobalCaller.g_apiCaller.formatErrMsg(st, ref sMsg);
@@ -435,6 +440,7 @@ namespace DemoUI
 					// Shown modally, so the button is re-enabled only after the progress dialog
 					// closes.
 					restoreDlg.ShowDialog();
+					restoreDlg.Dispose();
 				}
 
 			}
@@ -459,9 +465,9 @@ namespace DemoUI
 		}
 		/// <summary>
 		/// Polls isRollbackFinished every two seconds on the calling thread until it sets the flag
-		/// nonzero; a nonzero status ends the wait early.
+		/// nonzero, and returns 0; a nonzero status ends the wait early and is returned.
 		/// </summary>
-		private void checkRestoreFinished()
+		private int checkRestoreFinished()
 		{
 			int iPrimaryFinished=0;
 			while( iPrimaryFinished == 0)
@@ -470,12 +476,10 @@ namespace DemoUI
 				int st = GlobalCaller.g_apiCaller.isRollbackFinished( primaryDiskKey, ref iPrimaryFinished);
 				if( st != 0)
 				{
-					string sMsg = "";
-					GlobalCaller.g_apiCaller.formatErrMsg(st, ref sMsg);
-					return;
+					return st;
 				}
 			}
-
+			return 0;
 		}
 
 		private void restoreAnotherRadio_Click(object sender, System.EventArgs e)

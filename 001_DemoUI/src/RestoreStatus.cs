@@ -2,9 +2,10 @@
  * Shows restore progress for one disk while a background thread polls the mirror statistics about
  * every three seconds. Each poll finds the restore finished, still initializing, in progress or
  * exited on error; while in progress it derives a percentage, a speed from the growth of totalDone
- * since the last poll, and a time estimate, then updates the bar and label. Finishing or failing
- * raises RestoreFinishedEvent, whose handler finish shows the result and closes the form,
- * rebooting after success. Closing signals m_filterEvent and waits for the thread to exit.
+ * since the last poll, and a time estimate, then has the form's thread update the bar and label.
+ * Finishing or failing raises RestoreFinishedEvent on the form's thread, whose handler finish shows
+ * the result and closes the form, rebooting after success. Closing signals m_filterEvent and waits
+ * for the thread to exit.
  * PolicyName and PolicyDiskKey must be set before the form is shown.
  */
 using System;
@@ -73,6 +74,10 @@ namespace DemoUI
 				if (components != null) 
 				{
 					components.Dispose();
+				}
+				if (m_filterEvent != null)
+				{
+					m_filterEvent.Close();
 				}
 			}
 			base.Dispose( disposing );
@@ -154,19 +159,20 @@ namespace DemoUI
 			this.Text=GlobalCaller.g_config.getRescoureString("RestoreButton");
 			m_filterEvent = new ManualResetEvent( false);
 			m_filterEvent.Reset();
+			// finish is the only handler attached here, before the polling thread starts; the
+			// thread posts the event to the form's thread.
+			RestoreFinishedEvent += new RestoreFinished( finish);
 			m_filterThread = new System.Threading.Thread( new ThreadStart( checkRestoreStatus));
 			m_filterThread.Start();
-			// finish is the only handler attached here, and it runs on the polling thread that
-			// raises the event.
-			RestoreFinishedEvent += new RestoreFinished( finish);
 
 
 		}
 
 		private void checkRestoreStatus( )
 		{
-			// Starts at zero, so the first speed reading counts all of totalDone.
-			uint lastTotalIO = 0;
+			// Unknown until a poll has read totalDone, so a first reading in progress gives speed 0.
+			// Every change to the form is posted, not sent, as Closed waits for this thread.
+			uint lastTotalIO = uint.MaxValue;
 			while( true  )
 			{
 
@@ -183,7 +189,7 @@ namespace DemoUI
 					if( mirroStaus.curProgress.progress.restoreProgress.dirtyData == 0 && 
 						mirroStaus.curProgress.progress.restoreProgress.state == DS_ENUM_RESTOREPROGRESS.DS_RESTORE_FINISHED)
 					{
-						RestoreFinishedEvent( true);
+						BeginInvoke(RestoreFinishedEvent, new object[] { true });
 						return;
 					}
 					else //in progress
@@ -192,7 +198,8 @@ namespace DemoUI
 						{
 							// Maximum is 103 and every value gets 3 added, so the bar shows a
 							// small sliver while initializing and is full at 100 percent.
-							restoreProgressBar.Value = 0+3;
+							BeginInvoke(new MethodInvoker(delegate { restoreProgressBar.Value = 0+3; }));
+							lastTotalIO = mirroStaus.totalDone;
 							System.Threading.Thread.Sleep(3000);
 						}
 						else if( mirroStaus.curProgress.progress.restoreProgress.state ==DS_ENUM_RESTOREPROGRESS.DS_RESTORE_INPROGRESS)
@@ -214,16 +221,16 @@ namespace DemoUI
 							else
 							{
 								sSpeed = currenSpeed.ToString();						
-								// Keeps at most four characters: 1024.56 becomes "1024", 12.345
-								// becomes "12.3".
+								// Keeps at most four characters, but every whole digit: 1024.56
+								// becomes "1024", 12.345 becomes "12.3", 12345.6 becomes "12345".
 								if( sSpeed.Length > 4)
-									sSpeed = sSpeed.Substring(0,4);
+									sSpeed = sSpeed.Substring(0, Math.Max(4, ((long)currenSpeed).ToString().Length));
 							}
 							// update the left time
 
 	
 							string sLeftTime = calculateLeftTime( currenSpeed, mirroStaus.dirtyData);
-							restoreProgressBar.Value = (int)percent+3; // compensate 
+							BeginInvoke(new MethodInvoker(delegate { restoreProgressBar.Value = (int)percent+3; })); // compensate 
 							//update info label
 							string labelMsg = null;
 							// Without a time estimate, a shorter format with only percent and
@@ -232,13 +239,13 @@ namespace DemoUI
 								labelMsg = String.Format(GlobalCaller.g_config.getRescoureString("ActivityInfo2"), percent, sSpeed);
 							else
 								labelMsg = String.Format(GlobalCaller.g_config.getRescoureString("ActivityInfo1"), percent, sSpeed, sLeftTime);
-							label1.Text = GlobalCaller.g_config.getRescoureString("RestoreDiskText") +labelMsg ;
+							BeginInvoke(new MethodInvoker(delegate { label1.Text = GlobalCaller.g_config.getRescoureString("RestoreDiskText") +labelMsg; }));
 							System.Threading.Thread.Sleep(3000);
 							
 						}
 						else if(mirroStaus.curProgress.progress.restoreProgress.state ==DS_ENUM_RESTOREPROGRESS.DS_RESTORE_ERREXIT)
 						{
-							RestoreFinishedEvent( false);
+							BeginInvoke(RestoreFinishedEvent, new object[] { false });
 							return;
 						}
 					}

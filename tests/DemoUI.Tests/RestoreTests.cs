@@ -91,22 +91,35 @@ namespace DemoUI.Tests
 		{
 			Child.Run(() =>
 			{
-			using (Stand stand = new Stand("remoteboot 0|remoteboot 1"))
+			using (Stand stand = new Stand("remoteboot 0|remoteboot 1\n20480|204800"))
 			{
+				Environment.SetEnvironmentVariable("DSKSFAPI_SPEED", "40000000");
 				// booted from the server after remote boot was enabled: PXEConfig.xml names the backup disk
 				new LoadingConfig().createPXEconfigFile("SRV-1003", Application.StartupPath, "SystemMirrorID");
 				ViewForm f = Behind.Open();
 				Behind.Protect(f, "DISK-0001", 1, "SRV-1003");
 				ListView list = Backup(f, stand);
-				string status = null;
+				Control.CheckForIllegalCrossThreadCalls = true;
+				string status = null, labels = "";
+				DSKEY_DISK disk = Priv.Get<DS_MIRRORCONFIG>(f, "m_currentCongif").diskKey;
 				stand.Modal.Answer = m =>
 				{
-					if (m is RestoreForm) { Modal.Press(m, GlobalCaller.g_config.getRescoureString("RestoreButton")); m.Close(); return true; }
-					if (m is RestoreStatus) status = m.Text;
+					// the first rollback fails (cancelled) while the form waits for it
+					if (m is RestoreForm && status == null) new System.Threading.Thread(() => { System.Threading.Thread.Sleep(1000); GlobalCaller.g_apiCaller.cancelRollBack(disk); }).Start();
+					if (m is RestoreForm) { Modal.Press(m, GlobalCaller.g_config.getRescoureString("RestoreButton")); m.Close(); status = status ?? ""; return true; }
+					if (m is RestoreStatus) { status = m.Text; Priv.Get<Label>(m, "label1").TextChanged += (s, e) => labels += ((Label)s).Text + "\n"; }
 					return m is RestoreStatus;
 				};
 				Pick(f, list, 0);
 				Priv.Click(f, "restoreDiskButton_Click");
+				string err = "";
+				GlobalCaller.g_apiCaller.formatErrMsg(0x6FFC0065, ref err);
+				Assert.Equal("", status);
+				Assert.EndsWith(GlobalCaller.g_config.getRescoureString("Warning") + "|" + err, stand.Modal.All);
+				Pick(f, list, 0);
+				Priv.Click(f, "restoreDiskButton_Click");
+				// 40 MB/s shown with all its digits
+				Assert.Matches(@"\b\d{5} KB/s", labels);
 				Assert.Equal(GlobalCaller.g_config.getRescoureString("RestoreButton"), status);
 				Assert.Contains("ExitWindowsEx", stand.Log);
 				Assert.Contains(GlobalCaller.g_config.getRescoureString("RestoreDlgLabel1PXE").Substring(0, 10), stand.Modal.All);
@@ -124,6 +137,7 @@ namespace DemoUI.Tests
 			using (Stand stand = new Stand())
 			{
 				ViewForm f = Behind.Open();
+				Control.CheckForIllegalCrossThreadCalls = true;
 				EnableProgressBar bar = null;
 				stand.Modal.Answer = m => { bar = bar ?? m as EnableProgressBar; return m is EnableProgressBar; };
 				Priv.Click(f, "repairConnectionMenu_Click");
@@ -162,6 +176,7 @@ namespace DemoUI.Tests
 				Priv.Call(f, "checkNicChanged");
 				Assert.Contains(string.Format(GlobalCaller.g_config.getRescoureString("NIChangedText"), GlobalCaller.g_config.ProductName), stand.Modal.All);
 				// disable: progress category 1, then the reboot request
+				Control.CheckForIllegalCrossThreadCalls = true;
 				Priv.Click(f, "remoteBootMenu_Click");
 				Assert.Contains(GlobalCaller.g_config.getRescoureString("DisablePXERestartConfirm"), stand.Modal.All);
 				Assert.Contains("ExitWindowsEx", stand.Log);
