@@ -306,6 +306,7 @@ namespace DemoUI
 					disksInfo[i] = (DS_DISK) Marshal.PtrToStructure( diskInfoPtr, typeof(DS_DISK));
 					diskInfoPtr = new IntPtr(diskInfoPtr.ToInt64() + Marshal.SizeOf( disksInfo[i]));
 				}
+				GlobalCaller.g_apiCaller.freeDiskList(diskist, 1);
 			}
 			return disksInfo;
 
