@@ -519,7 +519,7 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 				{
 					switchButtonEnable(false);
 					statusTimer.Stop();
-					this.enableProgress.Close();
+					this.enableProgress.Invoke(new MethodInvoker(this.enableProgress.Close));
 					return;
 				}
 				if(index < protectedDiskCombo.Items.Count)
@@ -537,8 +537,8 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 			    {
 				    string msg                       = "";
 				    GlobalCaller.g_apiCaller.formatErrMsg(ret, ref msg);
-				    MessageBox.Show(this.enableProgress, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-				    this.enableProgress.Close();
+				    this.enableProgress.Invoke((MethodInvoker)delegate { MessageBox.Show(this.enableProgress, msg, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning); });
+				    this.enableProgress.Invoke(new MethodInvoker(this.enableProgress.Close));
 				    return;
 			    }
 			    IntPtr ptr = list.list;
@@ -561,9 +561,9 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 					   {
 						 string msgUn     = "";
 						 GlobalCaller.g_apiCaller.formatErrMsg(ret, ref msgUn);
-						 MessageBox.Show(this.enableProgress, msgUn, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						 this.enableProgress.Invoke((MethodInvoker)delegate { MessageBox.Show(this.enableProgress, msgUn, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning); });
 						 freeSnapshotList(list);
-						 this.enableProgress.Close();
+						 this.enableProgress.Invoke(new MethodInvoker(this.enableProgress.Close));
 						 return;
 					   }
 				    }
@@ -571,7 +571,7 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 			    }
 			    freeSnapshotList(list);
 			}
-			this.enableProgress.Close();
+			this.enableProgress.Invoke(new MethodInvoker(this.enableProgress.Close));
 		}
 private void remoteBootButtonEnable( bool enable)
         {
