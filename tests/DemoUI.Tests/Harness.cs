@@ -293,7 +293,10 @@ namespace DemoUI.Tests
 			Priv.Get<Timer>(f, "statusTimer").Start();
 		}
 
-		// a policy as the wizard enables it: by default the data disk backed up on the 12 GB server disk, daily at 22:00
+		// the daily backup hour of Protect: twelve hours away, so that no scheduled backup starts during a test
+		public static readonly int Hour = (DateTime.Now.Hour + 12) % 24;
+
+		// a policy as the wizard enables it: by default the data disk backed up on the 12 GB server disk, daily at Hour
 		public static void Protect(ViewForm f, string disk = "DISK-0002", int part = 0, string mirror = "SRV-1002")
 		{
 			DS_ENABLEMIRRORPARAM param = new DS_ENABLEMIRRORPARAM();
@@ -303,7 +306,7 @@ namespace DemoUI.Tests
 			param.mirrorConfig.mirrorMode = DS_ENUM_MIRRORMODE.DS_MMODE_PERIODIC;
 			param.mirrorConfig.schedule.scheduleType = DS_ENUM_SCHEDULETYPE.DS_SCHEDULE_PERIOD;
 			param.mirrorConfig.schedule.dayOfWeek = -1;
-			param.mirrorConfig.schedule.startTime = 22 * 3600;
+			param.mirrorConfig.schedule.startTime = Hour * 3600;
 			param.mirrorConfig.schedule.periodDays = 1;
 			Assert.Equal(0, GlobalCaller.g_apiCaller.enableMirror(ref param));
 			Priv.Call(f, "setupMainForm");

@@ -123,8 +123,8 @@ namespace DemoUI.Tests
 				Assert.Equal(8, Priv.Get<ComboBox>(f, "dayCombo").SelectedIndex);
 				pick(0);
 				Assert.Equal(0, Priv.Get<ComboBox>(f, "dayCombo").SelectedIndex);
-				Assert.Equal(new TimeSpan(22, 0, 0), Priv.Get<DateTimePicker>(f, "timePicker").Value.TimeOfDay);
-				Assert.EndsWith("22:00:00", Behind.Text(f, "nextBackLabel"));
+				Assert.Equal(new TimeSpan(Behind.Hour, 0, 0), Priv.Get<DateTimePicker>(f, "timePicker").Value.TimeOfDay);
+				Assert.EndsWith(Behind.Hour.ToString("00") + ":00:00", Behind.Text(f, "nextBackLabel"));
 
 				Assert.True(Priv.Pump(() => Behind.Text(f, "lastBackLabel") != Res("NeverBackup"), 20));
 				Priv.Click(f, "restoreButton_Click");
@@ -216,9 +216,9 @@ namespace DemoUI.Tests
 				ComboBox day = Priv.Get<ComboBox>(f, "dayCombo");
 				DateTimePicker time = Priv.Get<DateTimePicker>(f, "timePicker");
 				Assert.Equal(0, day.SelectedIndex);
-				Assert.Equal(new TimeSpan(22, 0, 0), time.Value.TimeOfDay);
+				Assert.Equal(new TimeSpan(Behind.Hour, 0, 0), time.Value.TimeOfDay);
 				Assert.Equal(Res("NeverBackup"), Behind.Text(f, "lastBackLabel"));
-				Assert.EndsWith("22:00:00", Behind.Text(f, "nextBackLabel"));
+				Assert.EndsWith(Behind.Hour.ToString("00") + ":00:00", Behind.Text(f, "nextBackLabel"));
 
 				day.SelectedIndex = 6;
 				time.Value = DateTime.Today.AddHours(7.25);
