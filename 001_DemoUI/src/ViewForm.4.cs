@@ -517,8 +517,7 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 			{
 				if(this.checkService())
 				{
-					switchButtonEnable(false);
-					statusTimer.Stop();
+					this.Invoke((MethodInvoker)delegate { switchButtonEnable(false); statusTimer.Stop(); });
 					this.enableProgress.Invoke(new MethodInvoker(this.enableProgress.Close));
 					return;
 				}

@@ -216,6 +216,21 @@ namespace DemoUI.Tests
 				Priv.Click(f, "exitMenuItem_Click");
 				Assert.EndsWith(" 1", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
 				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
+				// answered Yes as the service stops, the window shown: closing the views ends at once, the window still closes
+				f = Behind.Open();
+				f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, "ViewForm_Load");
+				f.Show();
+				Control.CheckForIllegalCrossThreadCalls = true;
+				stand.Modal.Answer = m =>
+				{
+					if (m is EnableProgressBar) return true;
+					File.WriteAllText(Path.Combine(stand.Dir, "dsksfapi.state"), stand.State("dsksfapi.state").Replace("running 1", "running 0"));
+					Assert.NotEqual(0, GlobalCaller.g_apiCaller.unmountSnapshot(key));
+					return Modal.Press(m, "Yes");
+				};
+				Priv.Click(f, "exitMenuItem_Click");
+				Assert.EndsWith(" 1", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
+				Assert.True(f.IsDisposed);
 			}
 			});
 		}
