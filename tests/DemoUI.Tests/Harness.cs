@@ -230,6 +230,13 @@ namespace DemoUI.Tests
 
 	public static class Behind
 	{
+		// the main window shown as the user sees it (its Load, which holds the licence branch, unhooked)
+		public static void Show(ViewForm f)
+		{
+			f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, "ViewForm_Load");
+			f.Show();
+		}
+
 		/// <summary>
 		/// Builds the main window and calls its own methods in the order ViewForm_Load calls them
 		/// after its licence branch (the licence stand-in always refuses, so tests begin here).

@@ -39,13 +39,6 @@ namespace DemoUI.Tests
 			});
 		}
 
-		// the main window shown as the user sees it (its Load, which holds the licence branch, unhooked)
-		static void Show(ViewForm f)
-		{
-			f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, "ViewForm_Load");
-			f.Show();
-		}
-
 		static string Res(string name) { return GlobalCaller.g_config.getRescoureString(name); }
 
 		[Fact]
@@ -109,7 +102,7 @@ namespace DemoUI.Tests
 				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(Priv.Get<DS_MIRRORCONFIG>(f, "m_currentCongif").diskKey));
 				Priv.Call(f, "setupMainForm");
 				Behind.Select(f, 0);
-				Show(f);	// the combo refreshes the panel that is visible
+				Behind.Show(f);	// the combo refreshes the panel that is visible
 				ComboBox combo = Priv.Get<ComboBox>(f, "protectedDiskCombo");
 				Action<int> pick = i => { combo.SelectedIndex = i; Priv.Click(f, "protectedDiskCombo_SelectionChangeCommitted"); };
 
@@ -147,7 +140,7 @@ namespace DemoUI.Tests
 				Environment.SetEnvironmentVariable("DSKSFAPI_SPEED", "2000000");	// ~5 s of data: status ticks see it move
 				ViewForm f = Behind.Open();
 				Behind.Protect(f);
-				Show(f);
+				Behind.Show(f);
 				Label activity = Priv.Get<Label>(f, "activityLabel");
 				ProgressBar bar = Priv.Get<ProgressBar>(f, "progressBar");
 				var shown = new System.Collections.Generic.List<string>();

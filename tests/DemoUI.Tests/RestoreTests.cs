@@ -218,8 +218,7 @@ namespace DemoUI.Tests
 				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
 				// answered Yes as the service stops, the window shown: closing the views ends at once, the window still closes
 				f = Behind.Open();
-				f.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), f, "ViewForm_Load");
-				f.Show();
+				Behind.Show(f);
 				Control.CheckForIllegalCrossThreadCalls = true;
 				stand.Modal.Answer = m =>
 				{
