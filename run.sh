@@ -3,7 +3,7 @@
 # bash run.sh start  builds, lays the install step, starts the discovery stand-in and DemoUI.exe under Mono
 set -euo pipefail
 root="$(cd "$(dirname "$0")" && pwd)"
-bin="$root/001_DemoUI/bin/Debug/net48"
+bin="$root/DemoUI/bin/Debug/net48"
 export DEMOUI_STUB_DIR="${DEMOUI_STUB_DIR:-$HOME/.demoui-stubs}"
 export MONO_REGISTRY_PATH="$DEMOUI_STUB_DIR/registry"
 
@@ -22,7 +22,7 @@ case "${1:-}" in
         dotnet test "$root/tests/DemoUI.Tests/DemoUI.Tests.csproj"
         ;;
     start)
-        dotnet build "$root/002_DemoUI/ExpressNotify.csproj"
+        dotnet build "$root/ExpressNotify/ExpressNotify.csproj"
         bash "$root/stubs/install.sh" "$DEMOUI_STUB_DIR" "$bin"
         display
         "$bin/appliance" &

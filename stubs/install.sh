@@ -7,7 +7,7 @@
 set -euo pipefail
 root="$(cd "$(dirname "$0")/.." && pwd)"
 dir="${1:-${DEMOUI_STUB_DIR:-$HOME/.demoui-stubs}}"
-lib="$(cd "${2:-$root/001_DemoUI/bin/Debug/net48}" && pwd)"
+lib="$(cd "${2:-$root/DemoUI/bin/Debug/net48}" && pwd)"
 hklm="$dir/registry/LocalMachine/software"
 mkdir -p "$dir/sections" "$hklm/zentetix/ima/currentversion" "$hklm/microsoft/windows/currentversion/run"
 # HKLM\SOFTWARE\ZenteTix\IMA\CurrentVersion, value Path: the library's folder (DsApiWrapper.getIMAPath)

@@ -99,7 +99,7 @@ namespace DemoUI.Tests
 			Directory.CreateDirectory(Dir);
 			Environment.SetEnvironmentVariable("DEMOUI_STUB_DIR", Dir);
 			Environment.SetEnvironmentVariable("DEMOUI_MACHINE", machine == null ? null : Machine(machine));
-			File.Copy(Path.Combine(Root, "001_DemoUI/src/ExpressInfo.xml"), Path.Combine(Bin, "ExpressInfo.xml"), true);
+			File.Copy(Path.Combine(Root, "DemoUI/src/ExpressInfo.xml"), Path.Combine(Bin, "ExpressInfo.xml"), true);
 			File.Delete(Path.Combine(Bin, "PXEConfig.xml"));
 		}
 
