@@ -139,9 +139,9 @@ namespace DemoUI
 
                 this.statusTimer.Start();
             }
-            catch (Exception one)
+            catch (Exception ex)
             {
-                MessageBox.Show(this, one.Message, GlobalCaller.g_config.getRescoureString("Warning"),
+                MessageBox.Show(this, ex.Message, GlobalCaller.g_config.getRescoureString("Warning"),
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
@@ -329,12 +329,12 @@ namespace DemoUI
 
                     ptr = snapshotlist.list;
 
-                    DS_SNAPSHOT[] shotandit = new DS_SNAPSHOT[snapshotlist.nCount];
+                    DS_SNAPSHOT[] snapshots = new DS_SNAPSHOT[snapshotlist.nCount];
 
                     for (int i = 0; i < snapshotlist.nCount; i++)
                     {
-                        shotandit[i] = (DS_SNAPSHOT)Marshal.PtrToStructure(ptr, typeof(DS_SNAPSHOT));
-                        if (shotandit[i].timeview != IntPtr.Zero)
+                        snapshots[i] = (DS_SNAPSHOT)Marshal.PtrToStructure(ptr, typeof(DS_SNAPSHOT));
+                        if (snapshots[i].timeview != IntPtr.Zero)
                         {
                             //Boot snashot
                             if (this.checkRemoteBootSnashot(con.mirrorKey, i, snapshotlist.nCount))
@@ -344,7 +344,7 @@ namespace DemoUI
                             n++;
                         }
 
-                        ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(shotandit[i]));
+                        ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(snapshots[i]));
                     }
 
                     //free
@@ -384,7 +384,7 @@ namespace DemoUI
                     isSucc = true;
                     break;
                 }
-                else if (ret == 0x6FFC0011 || ret == 0x6FFC0010)
+                else if (ret == ErrorStatus.DSRET_PARTITION_NOT_FOUND || ret == ErrorStatus.DSRET_DISK_NOT_FOUND)
                 {
                     isSucc = true;
                     endTick = Environment.TickCount;

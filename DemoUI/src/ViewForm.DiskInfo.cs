@@ -133,20 +133,18 @@ namespace DemoUI
         }
         private void getCurrentDiskInfo(ref string diskName)
         {
-            DsApiStructure.DS_DISKSPARAM initDiskinfoAPI = new DsApiStructure.DS_DISKSPARAM();
-            initDiskinfoAPI.filter = DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY;
             IntPtr pInfoAPI = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
             Marshal.StructureToPtr(m_currentCongif.diskKey, pInfoAPI, false);
             DsApiStructure.DS_DISKLIST resultListAPI = new DsApiStructure.DS_DISKLIST();
 
             int iReturn = GlobalCaller.g_apiCaller.getDiskInfo(DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY,
                                     pInfoAPI,
-                                    2,
+                                    (int)DsApiStructure.DS_ENUM_DMASK.DS_DMASK_SVRPROPERTY,
                                     0,
                                     ref resultListAPI);
             switch (iReturn)
             {
-                case 0:        //DS_OK
+                case ErrorStatus.DSRET_ERROR_SUCCESS:
                     IntPtr pdiskList1 = resultListAPI.list;
                     DsApiStructure.DS_DISK[] diskList1 = new DsApiStructure.DS_DISK[resultListAPI.nCount];
                     for (int j = 0; j < resultListAPI.nCount; j++)
@@ -159,8 +157,8 @@ namespace DemoUI
                     iReturn = GlobalCaller.g_apiCaller.freeDiskList(resultListAPI, 1);
                     Marshal.FreeHGlobal(pInfoAPI);
                     break;
-                case 0x6FFC0010:
-                case 0x6FFC0011:
+                case ErrorStatus.DSRET_DISK_NOT_FOUND:
+                case ErrorStatus.DSRET_PARTITION_NOT_FOUND:
                     string diskKey = string.Format(GlobalCaller.g_config.getRescoureString("DiskKey"),
                                                 m_currentCongif.diskKey.diskID, 
                                                 m_currentCongif.diskKey.nPartitionNo);
@@ -189,10 +187,8 @@ namespace DemoUI
             lasrPolicyStatus = new DsApiStructure.DS_ENUM_MIRRORSTATE[configMirrors.Length];
             foreach (DsApiStructure.DS_MIRRORCONFIG config in configMirrors)
             {
-                DsApiStructure.DS_DISKSPARAM initDiskinfoAPI = new DsApiStructure.DS_DISKSPARAM();
                 IntPtr pInfoAPI = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
                 IntPtr pMirrorDiskKeyAPI = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
-                initDiskinfoAPI.filter = DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY;
                 Marshal.StructureToPtr(config.diskKey, pInfoAPI, false);
                 Marshal.StructureToPtr(config.mirrorKey, pMirrorDiskKeyAPI, false);
                 DsApiStructure.DS_DISKLIST resultListAPI = new DsApiStructure.DS_DISKLIST();
@@ -202,22 +198,21 @@ namespace DemoUI
                     statusTimer.Stop();
                     Marshal.FreeHGlobal(pInfoAPI);
                     Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
-                    break; ;
+                    break;
                 }
                 int iReturn = GlobalCaller.g_apiCaller.getDiskInfo(DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY,
                                         pInfoAPI,
-                                        2,
+                                        (int)DsApiStructure.DS_ENUM_DMASK.DS_DMASK_SVRPROPERTY,
                                         0,
                                         ref resultListAPI);
                 switch(iReturn)
                 {
-                    case 0:        //DS_OK
+                    case ErrorStatus.DSRET_ERROR_SUCCESS:
                         foreach (DsApiStructure.DS_DISK disk in getDisks(resultListAPI, itemIndex))
                         {
                             protectedDiskCombo.Items.Add(disk.diskName);
                             //Get the restore information from configMirrors array.
-                            DsApiStructure.DS_MIRRORCONFIG currentConfig = new DsApiStructure.DS_MIRRORCONFIG();
-                            currentConfig = configMirrors[itemIndex];
+                            DsApiStructure.DS_MIRRORCONFIG currentConfig = configMirrors[itemIndex];
                             DsApiStructure.DS_MIRRORSTAT initCurrentState = new DsApiStructure.DS_MIRRORSTAT();
                             int callAPIResult = GlobalCaller.g_apiCaller.getMirrorStat(currentConfig.diskKey, ref initCurrentState);
                             if (0 != callAPIResult)
@@ -258,7 +253,7 @@ namespace DemoUI
                         Marshal.FreeHGlobal(pInfoAPI);
                         iReturn = GlobalCaller.g_apiCaller.getDiskInfo(DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY,
                                     pMirrorDiskKeyAPI,
-                                    2,
+                                    (int)DsApiStructure.DS_ENUM_DMASK.DS_DMASK_SVRPROPERTY,
                                     0,
                                     ref resultListAPI);
                         if (0 != iReturn)
@@ -278,8 +273,8 @@ namespace DemoUI
                             Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
                         }
                         break;
-                    case 0x6FFC0010:
-                    case 0x6FFC0011:
+                    case ErrorStatus.DSRET_DISK_NOT_FOUND:
+                    case ErrorStatus.DSRET_PARTITION_NOT_FOUND:
                         string diskKey = string.Format(GlobalCaller.g_config.getRescoureString("DiskKey"),
                                                 config.diskKey.diskID,
                                                 config.diskKey.nPartitionNo);
@@ -306,7 +301,7 @@ namespace DemoUI
                         string diskErrorMessage = "";
                         GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref diskErrorMessage);
                         MessageBox.Show(this, diskErrorMessage, GlobalCaller.g_config.getRescoureString("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        goto case 0x6FFC0010;
+                        goto case ErrorStatus.DSRET_DISK_NOT_FOUND;
                 }
                 
             }
@@ -331,8 +326,7 @@ namespace DemoUI
             {
                 return new DsApiStructure.DS_DISK();
             }
-            DsApiStructure.DS_DISK mirrorDiskInfo = (DsApiStructure.DS_DISK)Marshal.PtrToStructure(pInfoAPI, typeof(DsApiStructure.DS_DISK));
-            return mirrorDiskInfo;
+            return (DsApiStructure.DS_DISK)Marshal.PtrToStructure(pInfoAPI, typeof(DsApiStructure.DS_DISK));
         }
         private DsApiStructure.DS_DISK[] getDisks(DsApiStructure.DS_DISKLIST diskList, int index)
         {
@@ -365,12 +359,12 @@ namespace DemoUI
                 }
                 iReturn = GlobalCaller.g_apiCaller.getDiskInfo(DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY,
                                 pMirrorDiskKeyAPI,
-                                2,
+                                (int)DsApiStructure.DS_ENUM_DMASK.DS_DMASK_SVRPROPERTY,
                                 0,
                                 ref diskListB);
                 switch (iReturn)
                 {
-                    case 0:         //DS_OK
+                    case ErrorStatus.DSRET_ERROR_SUCCESS:
                         if (diskListB.nCount > 0)
                         {
                             IntPtr diskListPtrTmp = diskListB.list;
@@ -400,8 +394,8 @@ namespace DemoUI
                         iReturn = GlobalCaller.g_apiCaller.freeDiskList(diskListB, 1);
                         Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
                         break;
-                    case 0x6FFC0010:
-                    case 0x6FFC0011:
+                    case ErrorStatus.DSRET_DISK_NOT_FOUND:
+                    case ErrorStatus.DSRET_PARTITION_NOT_FOUND:
                         serverName = GlobalCaller.g_config.getRescoureString("MirrorDiskLost");
                         storageName = GlobalCaller.g_config.getRescoureString("NotAvailable");
                         Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
@@ -524,7 +518,7 @@ namespace DemoUI
             DsApiStructure.DS_ROLLBACKPROGRESS progress = new DsApiStructure.DS_ROLLBACKPROGRESS();
             GlobalCaller.g_apiCaller.retRollbackResult(configMirrors[index].diskKey, ref progress);
             if (progress.state == DsApiStructure.DS_ENUM_ROLLBACKPROGRESS.DS_ROLL_ERREXIT &&
-                progress.iReturn != 0x6FFC0065)
+                progress.iReturn != ErrorStatus.DSTATUS_TASK_CANCELED)
             {
                 string msg = "";
                 GlobalCaller.g_apiCaller.formatErrMsg(progress.iReturn, ref msg);

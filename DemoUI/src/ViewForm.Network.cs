@@ -226,18 +226,18 @@ namespace DemoUI
 		private ISServerInfo[] ByteToStructure(TServerListRegistry serverList)
 		{
 			int serverCount = serverList.count;
-			ISServerInfo[] arrEventInfo = new ISServerInfo[serverCount];
+			ISServerInfo[] servers = new ISServerInfo[serverCount];
 			IntPtr ptrInfo = Marshal.AllocHGlobal(serverList.serverEntries.Length);
 			Marshal.Copy(serverList.serverEntries, 0, ptrInfo, serverList.serverEntries.Length);	
 			IntPtr ptrStart = ptrInfo;
 			for(int i = 0; i < serverCount; ++i)
 			{
-				arrEventInfo[i] = (ISServerInfo)Marshal.PtrToStructure(ptrInfo, typeof(ISServerInfo));		
-				ptrInfo = new IntPtr(ptrInfo.ToInt64() + Marshal.SizeOf(arrEventInfo[i]));	
+				servers[i] = (ISServerInfo)Marshal.PtrToStructure(ptrInfo, typeof(ISServerInfo));		
+				ptrInfo = new IntPtr(ptrInfo.ToInt64() + Marshal.SizeOf(servers[i]));	
 			}
 			Marshal.FreeHGlobal(ptrStart);
 
-			return arrEventInfo;
+			return servers;
 
 		}
 		private void refreshAll()

@@ -403,8 +403,7 @@ namespace DemoUI
 
 				//Check the time zone, the Hour unit, 12 or 24
 				DateTimeFormatInfo info = CultureInfo.CurrentCulture.DateTimeFormat;
-				DateTime now = DateTime.Now;
-				if (info.LongTimePattern.ToString().IndexOf("tt")>= 0) 
+				if (info.LongTimePattern.IndexOf("tt")>= 0) 
 				{
 					isUSTimeFormate = true;
 				}
@@ -516,7 +515,7 @@ namespace DemoUI
 		private unsafe bool initInstanceSection()
 		{
 			//Check whether another instance is already running
-			IntPtr hMapFile = DsApiWrapper.OpenFileMapping(4u /* FILE_MAP_READ */, false, (string)"Global\\Dsksf3.0_Express_Section");
+			IntPtr hMapFile = DsApiWrapper.OpenFileMapping(4u /* FILE_MAP_READ */, false, "Global\\Dsksf3.0_Express_Section");
 			if (hMapFile != System.IntPtr.Zero)
 			{
 				DsApiWrapper.CloseHandle(hMapFile);
@@ -531,7 +530,7 @@ namespace DemoUI
 															DsApiStructure.myEnumProtect.PAGE_READWRITE,
 															0,
 															sizeof(DsApiStructure.GENERAL_INSTANCE_SECTION),
-															(string)"Global\\Dsksf3.0_Express_Section");
+															"Global\\Dsksf3.0_Express_Section");
 
 			if (g_hIMACallSection == System.IntPtr.Zero)
 			{
@@ -562,9 +561,7 @@ namespace DemoUI
 			this.selectedDiskIndex = protectedDiskCombo.SelectedIndex;			
 			int ret = 0;
 			freeSnapshotList(m_snapshotList);
-			string strProtectPolicyName = protectedDiskCombo.Text;
 			DsApiStructure.DS_MIRRORSTAT mirrorstat = new DsApiStructure.DS_MIRRORSTAT();
-			int m_selectIndex = protectedDiskCombo.SelectedIndex;
 			m_currentDisk = protectedDisks[protectedDiskCombo.SelectedIndex];
 			m_currentCongif = configMirrors[protectedDiskCombo.SelectedIndex];
 
@@ -619,7 +616,7 @@ namespace DemoUI
 				string strCurrentPath = Application.StartupPath;
 				strCurrentPath = Path.Combine(strCurrentPath, strHelpFile);
 
-				DsApiWrapper.HtmlHelpW(System.IntPtr.Zero,strCurrentPath,(uint)0,System.IntPtr.Zero);			
+				DsApiWrapper.HtmlHelpW(System.IntPtr.Zero,strCurrentPath,0,System.IntPtr.Zero);			
 			}
 			catch (Exception ex)
 			{
@@ -833,7 +830,7 @@ namespace DemoUI
 			saveXrayFile.Filter = "Cab Files (*.cab)|*.cab|All (*.*)|*.*";
 			if (DialogResult.OK == saveXrayFile.ShowDialog())
 			{
-				string fileName = (string)saveXrayFile.FileName;
+				string fileName = saveXrayFile.FileName;
 				int ret = GlobalCaller.g_apiCaller.takeXray(fileName);
 				if (ret != 0)
 				{			

@@ -30,7 +30,6 @@ private void updateStautsView(DemoUI.DsApiStructure.DS_MIRRORSTAT mirrorState, D
 			string restoreInfo;
 			DsApiStructure.DS_ROLLBACKPROGRESS state;
 			int interval;
-			int index;
 			switch(mirrorState.state)
 			{
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SYNCING:
@@ -118,8 +117,7 @@ private void updateStautsView(DemoUI.DsApiStructure.DS_MIRRORSTAT mirrorState, D
 							|| mirrorState.curProgress.progress.snapshotProgress.dirtyData > 0)
 						{
 							this.progressBar.Visible		= true;
-							index                           = this.selectedDiskIndex;
-							percent							= this.getCurrentPercentage(this.startTotalDone[index], mirrorState.curProgress.progress.snapshotProgress.totalDone, mirrorState.curProgress.progress.snapshotProgress.dirtyData);
+							percent							= this.getCurrentPercentage(this.startTotalDone[this.selectedDiskIndex], mirrorState.curProgress.progress.snapshotProgress.totalDone, mirrorState.curProgress.progress.snapshotProgress.dirtyData);
 							if(percent<0)
 							{
 								percent = 0;
@@ -510,7 +508,7 @@ private void deleteAllMountedSanpshot(int mountSnapshotNum)
 private void deleteAllMountSnapshot(int mountSnapshotNum)
 		{
 			int ret = 0;
-			int mistIndex = 0;
+			int viewIndex = 0;
 			int index = 0;
 			string protText = null;
 			foreach(DsApiStructure.DS_MIRRORCONFIG config in configMirrors)
@@ -529,7 +527,7 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 		  		text		= GlobalCaller.g_config.getRescoureString("CheckingProtectionText");
 				text		= string.Format(text, protText);
 				index++;
-				this.enableProgress.setProgress(text, mistIndex);
+				this.enableProgress.setProgress(text, viewIndex);
 				DsApiStructure.DS_SNAPSHOTLIST list   = new DsApiStructure.DS_SNAPSHOTLIST();
 			    ret = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK, config.diskKey, ref list);
 			    if(ret != 0)
@@ -548,13 +546,13 @@ private void deleteAllMountSnapshot(int mountSnapshotNum)
 					   (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(ptr, typeof(DsApiStructure.DS_SNAPSHOT));
 				   if(snapshotList[i].timeview != System.IntPtr.Zero && !checkRemoteBootSnashot(config.mirrorKey, i, list.nCount))
 				   {
-					   string textText = GlobalCaller.g_config.getRescoureString("FindOpenView");
+					   string findText = GlobalCaller.g_config.getRescoureString("FindOpenView");
 					   string snapshotTimeStr = this.getSanpshotTimeString(snapshotList[i].snapshotKey.snapshotTime);
-					   textText  = string.Format(textText,snapshotTimeStr);
-					   this.enableProgress.setProgress(textText,mistIndex++);
+					   findText  = string.Format(findText,snapshotTimeStr);
+					   this.enableProgress.setProgress(findText,viewIndex++);
 					   string closeText  = GlobalCaller.g_config.getRescoureString("ClosingViewText");
 					   closeText  = string.Format(closeText,snapshotTimeStr,protText);
-					   this.enableProgress.setProgress(closeText,mistIndex);
+					   this.enableProgress.setProgress(closeText,viewIndex);
 					   ret = GlobalCaller.g_apiCaller.unmountSnapshot(snapshotList[i].snapshotKey);
 					   if(ret !=0)
 					   {
@@ -637,12 +635,12 @@ private int getInformationFromReg()
 		{
 			try
 			{
-				RegistryKey key2 = Registry.LocalMachine.OpenSubKey ("SOFTWARE\\MicroSoft\\Windows\\CurrentVersion\\Run", true);
-				if (key2.GetValue("DskSafeExpress")!=null)
+				RegistryKey runKey = Registry.LocalMachine.OpenSubKey ("SOFTWARE\\MicroSoft\\Windows\\CurrentVersion\\Run", true);
+				if (runKey.GetValue("DskSafeExpress")!=null)
 				{
-					key2.DeleteValue("DskSafeExpress");
+					runKey.DeleteValue("DskSafeExpress");
 				}
-				key2.Close();
+				runKey.Close();
 			}
 			catch(Exception ex)
 			{
