@@ -73,7 +73,7 @@ namespace DemoUI
 
         // int dsCheckRestoreConflict( IntPtr handle, PDS_RESTORECHECKPARAM pRestoreParm, PDS_CONFLICTPARTITION_LIST pList );
         [DllImport("dsksfapi.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern int dsCheckRestoreConflict(IntPtr handle, ref DsApiStructure.DS_RESTORECHECKPARAM snapshotKey, ref DsApiStructure.DS_CONFLICTPARTITION_LIST list);
+        public static extern int dsCheckRestoreConflict(IntPtr handle, ref DsApiStructure.DS_RESTORECHECKPARAM restoreParam, ref DsApiStructure.DS_CONFLICTPARTITION_LIST list);
 
         [DllImport("dsksfapi.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern int dsUnmountTimeview(IntPtr handle, DsApiStructure.DSKEY_SNAPSHOT snapshotKey);
@@ -263,9 +263,9 @@ namespace DemoUI
         [DllImport("LoadIMADll.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
         public static extern int RemoveServer([MarshalAs(UnmanagedType.LPTStr)] string IP);
         [DllImport("LoadIMADll.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern int GetErrMessage(int dwErrCode, ref IntPtr errorCode);
+        public static extern int GetErrMessage(int dwErrCode, ref IntPtr errorMessage);
         [DllImport("LoadIMADll.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.StdCall)]
-        public static extern int FreeMemory(IntPtr errorCode);
+        public static extern int FreeMemory(IntPtr memory);
         [DllImport("LoadIMADll.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern int GetLicense(int appid, int productid, int version_major, int version_minor, int eval_time, int client_random_number, IntPtr response_blob, int blob_len);
         [DllImport("LoadIMADll.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]

@@ -443,8 +443,7 @@ namespace DemoUI
             else
             {
                 // On success, only the repair job (category 2) shows a confirmation.
-                int num = this.progressNum;
-                switch (num)
+                switch (this.progressNum)
                 {
                     case 2:
                         MessageBox.Show(this, GlobalCaller.g_config.getRescoureString("RepairConnection2"), GlobalCaller.g_config.getRescoureString("RepairConnectionTitle"), MessageBoxButtons.OK);

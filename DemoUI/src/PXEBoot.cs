@@ -99,7 +99,6 @@ namespace DemoUI
         {
             IntPtr vPtr = pList.nics;
             NIC_INFO vnic = new NIC_INFO();
-            int vSize = Marshal.SizeOf(vnic);
             for(int i=0;i< pList.count;i++)
             {
                 vnic = (NIC_INFO)Marshal.PtrToStructure(vPtr, typeof(NIC_INFO));
@@ -110,10 +109,9 @@ namespace DemoUI
         public void setSelectedNIC(string MACAddress)
         {
             //Mac Address format like "00-0C-BA-15-6E-3A", combine with "-"
-            string oriStr = MACAddress;
             // Splits into at most six parts and joins them, so "00-0C-BA-15-6E-3A" becomes
             // "000CBA156E3A"; lower-case hex input never matches the upper-case form built below.
-            string[] vStr = oriStr.Split(new char[] { '-' }, 6);
+            string[] vStr = MACAddress.Split(new char[] { '-' }, 6);
             string newStr = null;
             foreach (string temp in vStr)
             {

@@ -86,7 +86,7 @@ namespace DemoUI
 		/// <param name="m"></param>
 		protected override void WndProc(ref Message m)
 		{
-			if (this.Modal && m.Msg == ((int) 0x0011 ))
+			if (this.Modal && m.Msg == 0x0011)
 				m.Result = (System.IntPtr)1;
 
 			base.WndProc(ref m);
@@ -298,7 +298,7 @@ namespace DemoUI
 		/// </summary>
 		private void setRemoteBootProcess()
 		{
-			string toolTip="";
+			string errorText="";
 			this.Cursor = Cursors.WaitCursor;
 			// Node order is fixed and later code indexes into it: 0 start, 1 PXE enabled, 2
 			// server, 3 client, 4 overall result, 5 connection repair, 6 waiting online, 7
@@ -322,8 +322,8 @@ namespace DemoUI
 				// On server failure the error code is formatted into a child node and a failure
 				// summary is added. Enable is then turned back on so the user can retry.
 				this.processTreeView.Nodes[2].Text += GlobalCaller.g_config.getRescoureString("FailText");
-				GlobalCaller.g_apiCaller.formatErrMsg(rtn,ref toolTip);
-				tNode = new TreeNode(toolTip);
+				GlobalCaller.g_apiCaller.formatErrMsg(rtn,ref errorText);
+				tNode = new TreeNode(errorText);
 				this.processTreeView.Nodes[2].Nodes.Add(tNode);
 				this.processTreeView.Nodes[2].ExpandAll();
 
@@ -343,8 +343,8 @@ namespace DemoUI
 				if(rtn !=0)
 				{
 					this.processTreeView.Nodes[3].Text += GlobalCaller.g_config.getRescoureString("FailText");
-					GlobalCaller.g_apiCaller.formatErrMsg(rtn,ref toolTip);
-					tNode = new TreeNode(toolTip);
+					GlobalCaller.g_apiCaller.formatErrMsg(rtn,ref errorText);
+					tNode = new TreeNode(errorText);
 					this.processTreeView.Nodes[3].Nodes.Add(tNode);
 					this.processTreeView.Nodes[3].ExpandAll();
 					tNode = new TreeNode(GlobalCaller.g_config.getRescoureString("RemoteBootFail"));
@@ -378,22 +378,22 @@ namespace DemoUI
 					this.processTreeView.Nodes.Add(tNode);
 					this.Update();
 					this.processTreeView.Update();
-					bool isMessageboxPopup = false;
-					// The helper reports through isMessageboxPopup which formatter suits the
+					bool isDiskSafeApi = false;
+					// The helper reports through isDiskSafeApi which formatter suits the
 					// returned code: formatErrMsg when true, formatIMAErrorMessage otherwise.
-					rtn = remoteBoot.repairConnection(ref isMessageboxPopup);
+					rtn = remoteBoot.repairConnection(ref isDiskSafeApi);
 					if(rtn !=0)
 					{
-						if(isMessageboxPopup)
+						if(isDiskSafeApi)
 						{
-							GlobalCaller.g_apiCaller.formatErrMsg(rtn,ref toolTip);
+							GlobalCaller.g_apiCaller.formatErrMsg(rtn,ref errorText);
 						}
 						else
 						{
-							toolTip = GlobalCaller.g_apiCaller.formatIMAErrorMessage(rtn);
+							errorText = GlobalCaller.g_apiCaller.formatIMAErrorMessage(rtn);
 						}
 						this.processTreeView.Nodes[5].Text += GlobalCaller.g_config.getRescoureString("FailText");
-						tNode = new TreeNode(toolTip);
+						tNode = new TreeNode(errorText);
 						this.processTreeView.Nodes[5].Nodes.Add(tNode);
 					}
 					else

@@ -55,7 +55,7 @@ namespace DemoUI
 		/// <param name="m"></param>
 		protected override void WndProc(ref Message m)
 		{
-			if (this.Modal && m.Msg == ((int) 0x0011 ))
+			if (this.Modal && m.Msg == 0x0011)
 				m.Result = (System.IntPtr)1;
 
 			base.WndProc(ref m);

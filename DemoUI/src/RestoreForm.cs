@@ -352,7 +352,7 @@ namespace DemoUI
 			double total = (double)sectors*bytesPerSector/(1024*1024*1024);
 			if(total < 1)
 			{
-				total = ((long)sectors* (long) bytesPerSector)/(1024*1024);
+				total = (sectors * bytesPerSector)/(1024*1024);
 				diskSize = diskSize + total;
 				diskSize += "MB";
 			}

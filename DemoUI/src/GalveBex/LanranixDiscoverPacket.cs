@@ -127,15 +127,15 @@ namespace GalveBex {
 
      public byte[] toByteArray() {
         byte[] sa = new byte[PACKET_SIZE];
-        PacketStrToByteArray(strMagicString, sa, 0, 16);  
+        PacketStrToByteArray(strMagicString, sa, 0, MAGIC_SIZE);  
         sa[16]= bytMsgType;
-        PacketStrToByteArray(strUserName, sa, MSGTYPE_START, 20);
-        PacketStrToByteArray(strPassword, sa, 37, 20);
-        PacketStrToByteArray(strHostName, sa, 57, 20);
-        PacketStrToByteArray(strMacAddress, sa, 77, 18);
-        PacketStrToByteArray(strIPAddress, sa, 95, 16);
-        PacketStrToByteArray(strNetMask, sa, 111, 16);
-        PacketStrToByteArray(strGateway, sa, 127, 16);
+        PacketStrToByteArray(strUserName, sa, 17, USERNAME_SIZE);
+        PacketStrToByteArray(strPassword, sa, 37, PASSWORD_SIZE);
+        PacketStrToByteArray(strHostName, sa, 57, HOSTNAME_SIZE);
+        PacketStrToByteArray(strMacAddress, sa, 77, MACADDR_SIZE);
+        PacketStrToByteArray(strIPAddress, sa, 95, IPADDR_SIZE);
+        PacketStrToByteArray(strNetMask, sa, 111, NETMASK_SIZE);
+        PacketStrToByteArray(strGateway, sa, 127, GATEWAY_SIZE);
         PacketStrToByteArray(strVersion, sa, 143, VERSION_SIZE);
         return sa;
      }
@@ -151,15 +151,15 @@ namespace GalveBex {
      }
 
      public void fromByteArray(byte[] sa) {
-        this.strMagicString = ByteArrayToPacketStr(sa,0,16);
+        this.strMagicString = ByteArrayToPacketStr(sa,0,MAGIC_SIZE);
         this.bytMsgType = sa[16];
-        this.strUserName = ByteArrayToPacketStr(sa, MSGTYPE_START, 20);
-        this.strPassword = ByteArrayToPacketStr(sa, 37, 20);
-        this.strHostName = ByteArrayToPacketStr(sa, 57, 20);
-        this.strMacAddress = ByteArrayToPacketStr(sa, 77, 18);
-        this.strIPAddress = ByteArrayToPacketStr(sa, 95, 16);
-        this.strNetMask = ByteArrayToPacketStr(sa, 111, 16);
-        this.strGateway = ByteArrayToPacketStr(sa, 127, 16);
+        this.strUserName = ByteArrayToPacketStr(sa, 17, USERNAME_SIZE);
+        this.strPassword = ByteArrayToPacketStr(sa, 37, PASSWORD_SIZE);
+        this.strHostName = ByteArrayToPacketStr(sa, 57, HOSTNAME_SIZE);
+        this.strMacAddress = ByteArrayToPacketStr(sa, 77, MACADDR_SIZE);
+        this.strIPAddress = ByteArrayToPacketStr(sa, 95, IPADDR_SIZE);
+        this.strNetMask = ByteArrayToPacketStr(sa, 111, NETMASK_SIZE);
+        this.strGateway = ByteArrayToPacketStr(sa, 127, GATEWAY_SIZE);
         this.strVersion = ByteArrayToPacketStr(sa,143,VERSION_SIZE);
      }
 
