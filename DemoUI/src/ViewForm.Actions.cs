@@ -585,11 +585,11 @@ namespace DemoUI
             {
                 if (isSystemPolicyPXEMode(this.m_currentCongif))
                 {
-                    RestoreForm mode = new RestoreForm();
-                    mode.DiskKey = this.m_currentCongif.diskKey;
-                    mode.RollbackSnapshot = this.m_selectedSnapShot;
-                    mode.ShowDialog();
-                    mode.Dispose();
+                    RestoreForm restoreDlg = new RestoreForm();
+                    restoreDlg.DiskKey = this.m_currentCongif.diskKey;
+                    restoreDlg.RollbackSnapshot = this.m_selectedSnapShot;
+                    restoreDlg.ShowDialog();
+                    restoreDlg.Dispose();
                     this.backupsList.SelectedItems.Clear();
 
                     return;

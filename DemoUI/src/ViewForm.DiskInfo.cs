@@ -267,8 +267,8 @@ namespace DemoUI
                          }
                         else
                         {
-                            DsApiStructure.DS_DISK mirrorServerName = getMirrorServerName(resultListAPI);
-                            allMirrorServerName[nServerSize++] = mirrorServerName.svrProp.serverName;
+                            DsApiStructure.DS_DISK mirrorDisk = getMirrorServerName(resultListAPI);
+                            allMirrorServerName[nServerSize++] = mirrorDisk.svrProp.serverName;
                             GlobalCaller.g_apiCaller.freeDiskList(resultListAPI, 1);
                             Marshal.FreeHGlobal(pMirrorDiskKeyAPI);
                         }

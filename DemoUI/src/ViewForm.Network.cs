@@ -79,7 +79,7 @@ namespace DemoUI
 					DialogResult dr = MessageBox.Show(this, msg, GlobalCaller.g_config.getRescoureString("NIChangedTitle"), MessageBoxButtons.YesNo, MessageBoxIcon.Information);
 					if (DialogResult.Yes == dr)
 					{
-						DSKEY_DISK mirrorDisk = new DSKEY_DISK();;
+						DSKEY_DISK mirrorDisk = new DSKEY_DISK();
 						updateRemoteBootInfo(ref mirrorDisk);
 						if (systemPolicyVID == 0 || systemPolicyServerName == null)
 						{

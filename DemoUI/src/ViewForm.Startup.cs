@@ -825,7 +825,6 @@ namespace DemoUI
 		#region Take Xray File
 		private void takXrayMenu_Click(object sender, System.EventArgs e)
 		{
-			string path = Path.GetDirectoryName(Application.ExecutablePath);			
 			saveXrayFile.FileName = "dsxray_" + DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day + "_" + DateTime.Now.Hour + "-" + DateTime.Now.Minute + "-" + DateTime.Now.Second;
 			saveXrayFile.Filter = "Cab Files (*.cab)|*.cab|All (*.*)|*.*";
 			if (DialogResult.OK == saveXrayFile.ShowDialog())
