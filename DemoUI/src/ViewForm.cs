@@ -204,6 +204,11 @@ namespace DemoUI
 						{
 							deleteAllMountedSanpshot(mountCount);
 						}
+						else
+						{
+							closeProgress.Close();
+							return;
+						}
 				
 					}
 					freeSnapshotList(m_snapshotList);

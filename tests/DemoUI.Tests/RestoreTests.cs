@@ -207,17 +207,26 @@ namespace DemoUI.Tests
 				Assert.EndsWith(" 0", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
 				Assert.True(f.IsDisposed);
 				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
-				// answered No: the view stays open, the connection is still let go
+				// answered No: the window stays in use, still connected, the view still mounted
 				f = Behind.Open();
 				Priv.Click(f, "restoreButton_Click");
 				key = Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey;
 				Assert.Equal(0, GlobalCaller.g_apiCaller.mountSnapshot(ref key));
 				stand.Modal.Answer = m => Modal.Press(m, "No");
 				Priv.Click(f, "exitMenuItem_Click");
+				Assert.False(f.IsDisposed);
+				Assert.False(GlobalCaller.g_apiCaller.isNoConnection);
 				Assert.EndsWith(" 1", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
-				Assert.True(GlobalCaller.g_apiCaller.isNoConnection);
+				// a second Exit answered Yes closes the view and the window
+				stand.Modal.Answer = m => m is EnableProgressBar;
+				Priv.Click(f, "exitMenuItem_Click");
+				Assert.EndsWith(" 0", stand.State("dsksfapi.state").Split('\n').First(l => l.StartsWith("snap ")));
+				Assert.True(f.IsDisposed);
 				// answered Yes as the service stops, the window shown: closing the views ends at once, the window still closes
 				f = Behind.Open();
+				Priv.Click(f, "restoreButton_Click");
+				key = Priv.Get<DS_SNAPSHOT[]>(f, "currentSnapShots")[0].snapshotKey;
+				Assert.Equal(0, GlobalCaller.g_apiCaller.mountSnapshot(ref key));
 				Behind.Show(f);
 				Control.CheckForIllegalCrossThreadCalls = true;
 				stand.Modal.Answer = m =>
